@@ -1,0 +1,135 @@
+using Simplify.Core.Helpers;
+using System;
+using System.IO;
+using System.Linq;
+
+namespace Simplify.Core.DataHelpers
+{
+    public static class UpdateDatabase
+    {
+        public static bool Update()
+        {
+            bool isUpdated = false;
+
+            // force.sql holds one statement per line and is deleted after one pass, so it runs
+            // only once; blank lines are skipped.
+            var path = FileHelper.GetCurrentPath() + @"\force.sql";
+            if (File.Exists(path))
+            {
+                var queries = File.ReadAllLines(path);
+                foreach (var item in queries)
+                {
+                    if (item.Length > 0)
+                    {
+                        try
+                        {
+                            // A failing statement is skipped and the rest still run, and the file
+                            // is deleted all the same.
+                            Simplify.Core.Database.NonQuery(item);
+                        }
+                        catch (Exception ex)
+                        {
+                        }
+                    }
+                }
+
+                File.Delete(path);
+
+                isUpdated = true;
+            }
+
+
+            return isUpdated;
+        }
+    
+        public static bool UpdateResources()
+        {
+            bool updated = false;
+
+            var list = Simplify.Core.Database.Query("SELECT * FROM Versions WHERE VersionId='1'");
+
+            // A null result means the Versions query itself failed, which is taken to mean the
+            // table is missing, so the bundled script runs.
+            if (list == null)
+            {
+                var queries = CoreResources.add_table_v1.ToString().Split('\n');
+
+                foreach (var item in queries)
+                {
+                    if (item.Length > 0)
+                    {
+                        try
+                        {
+                            Simplify.Core.Database.NonQuery(item);
+                        }
+                        catch (Exception ex)
+                        {
+                        }
+                    }
+                }
+
+                updated = true;
+            }
+
+            // This runs on every call, whether or not the bundled script ran; it is guarded by its
+            // own check of the Versions row.
+            UpdateTransactionLedgerIds();
+
+            return updated;
+
+        }
+
+        private static void UpdateTransactionLedgerIds()
+        {
+            // Version 1 is recorded only at the end, so the ledger move below runs once; Count
+            // assumes Query returned a list here.
+            var list = Database.Query("SELECT * FROM Versions WHERE VersionId='1'");
+            if (list.Count() == 0)
+            {
+                var accounts = Database.Query("SELECT Id, LedgerId FROM Accounts");
+                var ledgers = Database.GetList<Models.Ledgers>();
+
+                var leaseSales = ledgers.Where(a => a.Name == "Sales").FirstOrDefault();
+                var leasePurchases = ledgers.Where(a => a.Name == "Purchases").FirstOrDefault();
+
+                int leaseSaleIdOld = 0;
+                int leasePurchasesIdOld = 0;
+
+                if (leaseSales != null)
+                {
+                    leaseSaleIdOld = leaseSales.Id;
+                    // Type 7 is Sales: the debit side holds an account Id and is replaced by that
+                    // account's LedgerId.
+                    var leaseSalesTransactions = Database.Query("SELECT Id, Debit FROM Transactions WHERE Type=7 AND Credit=" + leaseSaleIdOld);
+                    foreach (var row in leaseSalesTransactions)
+                    {
+                        int id = int.Parse(row[0].ToString());
+                        int oldLedgerId = int.Parse(row[1].ToString());
+                        // First throws if a transaction points at an Id missing from Accounts,
+                        // which stops the move before version 1 is recorded.
+                        int newLedgerId = (int)accounts.First(a => int.Parse(a[0].ToString()) == oldLedgerId)[1];
+
+                        Database.NonQuery("UPDATE Transactions SET Debit=" + newLedgerId + " WHERE Id=" + id);
+                    }
+                }
+
+                if (leasePurchases != null)
+                {
+                    leasePurchasesIdOld = leasePurchases.Id;
+                    // Type 5 is Purchases: the same move applied to the credit side.
+                    var leasePurchasesTransactions = Database.Query("SELECT Id, Credit FROM Transactions WHERE Type=5 AND Debit=" + leasePurchasesIdOld);
+                    foreach (var row in leasePurchasesTransactions)
+                    {
+                        int id = int.Parse(row[0].ToString());
+                        int oldLedgerId = int.Parse(row[1].ToString());
+                        int newLedgerId = (int)accounts.First(a => int.Parse(a[0].ToString()) == oldLedgerId)[1];
+
+                        Database.NonQuery("UPDATE Transactions SET Credit=" + newLedgerId + " WHERE Id=" + id);
+                    }
+                }
+
+                Database.NonQuery("INSERT INTO Versions (VersionId) VALUES ('1')");
+            }
+        }
+    }
+}

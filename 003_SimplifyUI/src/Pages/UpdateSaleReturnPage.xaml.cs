@@ -1,0 +1,204 @@
+using Simplify.Core.DataHelpers;
+using Simplify.Core.Models;
+using Simplify.UI.Helpers;
+using System.Data;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace Simplify.UI.Pages
+{
+    /// <summary>
+    /// Interaction logic for UpdateSaleReturnPage.xaml
+    /// </summary>
+    public partial class UpdateSaleReturnPage
+    {
+        public SalesReturn purchase;
+        public UpdateSaleReturnPage(SalesReturn thisPurchase)
+        {
+            InitializeComponent();
+            purchase = thisPurchase;
+            Title = $"Update Sales Return #{purchase.InvoiceNo}";
+            // Items are read fresh from the details table and appended to the return's Item list,
+            // which every later total and save works from.
+            foreach (IDataRecord dr in Database.Query("SELECT * FROM SaleReturnDetails WHERE SalesReturnId=" + purchase.Id))
+                purchase.Item.Add(SaleReturnDetails.GetData(dr));
+
+            btnUpdate.Click += (s, e) => UpdateDetails();
+            btnCancel.Click += (s, e) => Helper.ConfirmAndClosePage(this);
+            btnAddItems.Click += (s, e) => ShowGoodServicePage();
+            tabDetails.SelectionChanged += (s, e) => { if (tabDetails.SelectedIndex == 0) lboxItems.Focus(); else cboxReverseCharge.Focus(); };
+            lboxItems.KeyDown += (s, e) =>
+            {
+                if (e.Key == Key.Return) LoadItem();
+                else if (e.Key == Key.Delete) DeleteSelectedItems();
+            };
+            lboxItems.MouseDoubleClick += (s, e) => LoadItem();
+            Loaded += (s, e) =>
+            {
+                InitBindings();
+                ResetBindings();
+            };
+            Extensions.SetupAccountsComboBox(cboxBilledTo);
+        }
+
+        private void UpdateDetails()
+        {
+            if (!FormsValidatation.ValidateForm(this)) return;
+            if (!MsgBox.Question("Do you want to update this Invoice?", "Update")) return;
+            // This check runs after the confirmation, so the user is asked first and then warned.
+            if (purchase.Item.Count == 0) { MsgBox.Warning("Can't save an empty Invoice. Please add some Goods or Services to continue.", "No Items"); return; }
+            // A new header is built from the edited return; only BillId comes from the combo box,
+            // and the tax and amount totals are recomputed from the current items.
+            SalesReturn a = new SalesReturn
+            {
+                Id = purchase.Id,
+                PaymentMode = purchase.PaymentMode,
+                InvoiceDate = purchase.InvoiceDate,
+                InvoiceNo = purchase.InvoiceNo,
+                AdvanceReceiptNo = purchase.AdvanceReceiptNo,
+                BillId = (int)cboxBilledTo.SelectedValue,
+                ERNo = purchase.ERNo,
+                HandlingCharge = purchase.HandlingCharge,
+                InsuranceCharge = purchase.InsuranceCharge,
+                InterstateSale = purchase.InterstateSale,
+                Item = purchase.Item,
+                BasicAmount = purchase.Item.Sum(a => a.Quantity * a.Rate),
+                Discount = purchase.Item.Sum(a => a.Discount),
+                CGST = purchase.Item.Sum(a => a.CGSTAmount),
+                SGST = purchase.Item.Sum(a => a.SGSTAmount),
+                IGST = purchase.Item.Sum(a => a.IGSTAmount),
+                Cess = purchase.Item.Sum(a => a.CessAmount),
+                OtherCharge = purchase.OtherCharge,
+                OriginalInvNo = purchase.OriginalInvNo,
+                OriginalInvDate = purchase.OriginalInvDate,
+                ReverseCess = purchase.ReverseCess,
+                ReverseCGST = purchase.ReverseCGST,
+                ReverseCharge = purchase.ReverseCharge,
+                ReverseIGST = purchase.ReverseIGST,
+                ReverseSGST = purchase.ReverseSGST,
+                Rounding = purchase.Rounding,
+                Series = purchase.Series,
+                TransportMode = purchase.TransportMode,
+                UserId = purchase.UserId,
+                VehicleNo = purchase.VehicleNo,
+                PayByDate = purchase.PayByDate,
+                Status = 1
+            };
+            if (Database.Update(a))
+            {
+                // Details are replaced wholesale: old rows are deleted and the whole item list is
+                // re-inserted, so removed items do not survive.
+                Database.Query("DELETE FROM SaleReturnDetails WHERE SalesReturnId=" + purchase.Id);
+                foreach (SaleReturnDetails item in purchase.Item)
+                    item.SalesReturnId = purchase.Id;
+                if (Database.BulkInsert(purchase.Item.ToList(), true) > 0)
+                {
+                    // Ledger entries are reposted only when the detail insert reports rows
+                    // written; otherwise the user stays on the page with no message.
+                    Transactions.PostSalesReturn(a, true);
+                    MsgBox.Information("Sale Return Invoice updated successfully.", "Update");
+                    NavigationService.GoBack();
+                }
+            }
+        }
+
+        private void ShowGoodServicePage(SaleReturnDetails item = null)
+        {
+            tabDetails.SelectedIndex = 0;
+            // The dialog edits the given item, or fills the new SaleReturnDetails when none is
+            // given, against this return's item list.
+            var a = new DialogHostWindow(new ProductDialogPage(purchase, item, new SaleReturnDetails()));
+            a.ShowDialog();
+            lboxItems.Focus();
+        }
+
+        private void ResetBindings()
+        {
+            DataContext = purchase;
+            lboxItems.ItemsSource = purchase.Item;
+            cboxPaymentMode.Focus();
+        }
+
+        private void InitBindings()
+        {
+            cboxPaymentMode.Items.Add(new ComboItem { Value = 0, Text = "Cash" });
+            cboxPaymentMode.Items.Add(new ComboItem { Value = 1, Text = "Credit" });
+            cboxPaymentMode.Items.Add(new ComboItem { Value = 2, Text = "Bank" });
+            cboxPaymentMode.DisplayMemberPath = "Text";
+            cboxPaymentMode.SelectedValuePath = "Value";
+
+            cboxInterstate.Items.Add(new ComboItem { Value = 0, Text = "No" });
+            cboxInterstate.Items.Add(new ComboItem { Value = 1, Text = "Yes" });
+            cboxInterstate.DisplayMemberPath = "Text";
+            cboxInterstate.SelectedValuePath = "Value";
+
+            cboxReverseCharge.Items.Add(new ComboItem { Value = 0, Text = "No" });
+            cboxReverseCharge.Items.Add(new ComboItem { Value = 1, Text = "Yes" });
+            cboxReverseCharge.DisplayMemberPath = "Text";
+            cboxReverseCharge.SelectedValuePath = "Value";
+
+            // Only the account already billed is offered, and only while its Status is 1, so the
+            // billed party cannot be switched to another account here.
+            cboxBilledTo.ItemsSource = App.accounts.Where(a => a.Status == 1 && a.Id == purchase.BillId).OrderBy(a => a.Name);
+            cboxBilledTo.DisplayMemberPath = "Name";
+            cboxBilledTo.SelectedValuePath = "Id";
+            cboxPaymentMode.Focus();
+        }
+
+        private void DeleteSelectedItems()
+        {
+            if (!MsgBox.Question("Do you want to delete all selected items in the list?", "Delete")) return;
+            var selectedItems = lboxItems.SelectedItems;
+            // A copy is iterated so items can be removed from the live list during the loop.
+            foreach (var itemToDelete in purchase.Item.ToList())
+            {
+                if (selectedItems.Contains(itemToDelete))
+                    purchase.Item.Remove(itemToDelete);
+            }
+            // Clearing and resetting both bindings forces the grid and bound fields to redraw
+            // after items are removed.
+            DataContext = null;
+            lboxItems.ItemsSource = null;
+            DataContext = purchase;
+            lboxItems.ItemsSource = purchase.Item;
+        }
+
+        protected void LoadItem()
+        {
+            var obj = (SaleReturnDetails)lboxItems.SelectedItem;
+            if (obj == null) return;
+            ShowGoodServicePage(obj);
+        }
+
+        private void ReverseTax(object sender, KeyEventArgs e)
+        {
+            // Shift+5 (%) initiates Reverse Tax.
+            if (e.Key == Key.D5)
+            {
+                // Shift+5 types %, so the box holds a percentage such as "18%"; it is replaced
+                // with that share of the matching total tax.
+                if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift))
+                {
+                    var tb = e.OriginalSource as TextBox;
+                    var taxType = tb.ToolTip.ToString();
+                    // The textbox ToolTip names which total to use; an unknown ToolTip gives 0.
+                    decimal val = taxType switch
+                    {
+                        "CGST" => purchase.TotalCGST,
+                        "SGST" => purchase.TotalSGST,
+                        "IGST" => purchase.TotalIGST,
+                        "Cess" => purchase.TotalCess,
+                        _ => 0,
+                    };
+                    // An unparsable entry leaves per at 0, so the result is 0. Example: total CGST
+                    // 900 and "50%" give 450.
+                    decimal.TryParse(tb.Text.Trim().Replace("%", ""), out decimal per);
+                    var res = val * per / 100;
+                    tb.Text = res.ToString();
+                }
+            }
+        }
+    }
+}
