@@ -692,7 +692,7 @@ namespace Simplify.Reports {
             // Receipts are loaded once, before the loop, and filtered per invoice inside it.
             // Entries with an empty reference number can never match an invoice, so they are
             // skipped here.
-            var AllReceiptEntries = Database.GetList<Transactions>().Where(a => a.Type == (int)Transactions.Mode.PaymentVoucher && !string.IsNullOrEmpty(a.ReferenceNo));
+            var AllReceiptEntries = Database.GetList<Transactions>().Where(a => a.Type == (int)Simplify.Core.TransactionType.Receipts && !string.IsNullOrEmpty(a.ReferenceNo));
 
             foreach (var sale in Records) {
                 string repeat = BaseRepeat;

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Data.Common;
 using System.Reflection;
 using System.Configuration;
 using System.Data.SqlClient;
@@ -27,6 +28,20 @@ namespace Simplify.Core.DataHelpers
         /// store connection based on database type
         /// </summary>
         private static string DbConnectionString = ConfigurationManager.ConnectionStrings["ConnectionStringSqlCE"].ConnectionString;
+        /// <summary>
+        /// The database file that every connection opens; the configured connection string gives
+        /// its first value, and setting it points the next connection at another company's file.
+        /// </summary>
+        public static string Filename
+        {
+            get { return new DbConnectionStringBuilder { ConnectionString = DbConnectionString }["Data Source"].ToString(); }
+            set
+            {
+                var builder = new DbConnectionStringBuilder { ConnectionString = DbConnectionString };
+                builder["Data Source"] = value;
+                DbConnectionString = builder.ConnectionString;
+            }
+        }
         /// <summary>
         /// store database type to access
         /// </summary>
@@ -451,6 +466,38 @@ namespace Simplify.Core.DataHelpers
                 }
                 return rows;
             }
+        }
+
+        /// <summary>
+        /// Runs the given SQL text as it is and returns the number of rows it changed.
+        /// </summary>
+        public static int NonQuery(string query)
+        {
+            using (SqlCeConnection connection = Connection())
+            {
+                using (SqlCeCommand command = Command(query))
+                {
+                    connection.Open();
+                    return command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Every row of the table named after T, each made into a T by T's static GetData.
+        /// </summary>
+        public static IEnumerable<T> GetList<T>()
+        {
+            return Result<T>(Query(string.Format("SELECT * FROM [{0}]", typeof(T).Name)));
+        }
+
+        /// <summary>
+        /// Makes each record into a T by T's static GetData(IDataRecord).
+        /// </summary>
+        public static IEnumerable<T> Result<T>(IEnumerable<IDataRecord> records)
+        {
+            MethodInfo getData = typeof(T).GetMethod("GetData", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(IDataRecord) }, null);
+            return records.Select(record => (T)getData.Invoke(null, new object[] { record })).ToList();
         }
         #endregion
     }

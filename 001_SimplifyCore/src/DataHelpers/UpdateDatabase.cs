@@ -1,5 +1,7 @@
 using Simplify.Core.Helpers;
 using System;
+using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 
@@ -25,7 +27,7 @@ namespace Simplify.Core.DataHelpers
                         {
                             // A failing statement is skipped and the rest still run, and the file
                             // is deleted all the same.
-                            Simplify.Core.Database.NonQuery(item);
+                            Database.NonQuery(item);
                         }
                         catch (Exception ex)
                         {
@@ -46,7 +48,14 @@ namespace Simplify.Core.DataHelpers
         {
             bool updated = false;
 
-            var list = Simplify.Core.Database.Query("SELECT * FROM Versions WHERE VersionId='1'");
+            IEnumerable<IDataRecord> list = null;
+            try
+            {
+                list = Database.Query("SELECT * FROM Versions WHERE VersionId='1'");
+            }
+            catch (Exception)
+            {
+            }
 
             // A null result means the Versions query itself failed, which is taken to mean the
             // table is missing, so the bundled script runs.
@@ -60,7 +69,7 @@ namespace Simplify.Core.DataHelpers
                     {
                         try
                         {
-                            Simplify.Core.Database.NonQuery(item);
+                            Database.NonQuery(item);
                         }
                         catch (Exception ex)
                         {

@@ -1,0 +1,330 @@
+-- The empty company database: one table per model class (named as the class, with its readable and
+-- writable properties as columns) and the rows the program relies on. Run in SQLite, the engine of
+-- the SQL Server Compact stand-in (stubs/SqlServerCe).
+CREATE TABLE [Profile] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Name] nvarchar(500) NOT NULL,
+  [Address] nvarchar(500) NOT NULL,
+  [City] nvarchar(500) NOT NULL,
+  [Pincode] nvarchar(500) NOT NULL,
+  [StateId] int NOT NULL,
+  [Phone] nvarchar(500) NOT NULL,
+  [Fax] nvarchar(500) NOT NULL,
+  [Mobile] nvarchar(500) NOT NULL,
+  [Email] nvarchar(500) NOT NULL,
+  [Website] nvarchar(500) NOT NULL,
+  [GSTin] nvarchar(500) NOT NULL,
+  [Fiscal] datetime NOT NULL
+);
+CREATE TABLE [States] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Name] nvarchar(500) NOT NULL,
+  [Code] nvarchar(500) NOT NULL
+);
+CREATE TABLE [Groups] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [ParentId] int NOT NULL,
+  [Name] nvarchar(500) NOT NULL,
+  [Type] int NOT NULL,
+  [Status] int NOT NULL
+);
+CREATE TABLE [Ledgers] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Name] nvarchar(500) NOT NULL,
+  [GroupId] int NOT NULL,
+  [OpeningBalance] numeric(18,4) NOT NULL,
+  [Status] int NOT NULL
+);
+CREATE TABLE [Accounts] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [LedgerId] int NOT NULL,
+  [Name] nvarchar(500) NOT NULL,
+  [Alias] nvarchar(500) NOT NULL,
+  [Address] nvarchar(500) NOT NULL,
+  [City] nvarchar(500) NOT NULL,
+  [Pincode] nvarchar(500) NOT NULL,
+  [StateId] int NOT NULL,
+  [Phone] nvarchar(500) NOT NULL,
+  [Fax] nvarchar(500) NOT NULL,
+  [Mobile] nvarchar(500) NOT NULL,
+  [Email] nvarchar(500) NOT NULL,
+  [Website] nvarchar(500) NOT NULL,
+  [GSTin] nvarchar(500) NOT NULL,
+  [UniqueId] nvarchar(500) NOT NULL,
+  [AadhaarNo] nvarchar(500) NOT NULL,
+  [PAN] nvarchar(500) NOT NULL,
+  [DrugLicense] nvarchar(500) NOT NULL,
+  [Others] nvarchar(500) NOT NULL,
+  [CreditDays] int NOT NULL,
+  [CreditAmount] numeric(18,4) NOT NULL,
+  [Status] int NOT NULL
+);
+CREATE TABLE [BankDetails] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [AccountId] int NOT NULL,
+  [AccountNo] nvarchar(500) NOT NULL,
+  [AccountType] nvarchar(500) NOT NULL,
+  [BankName] nvarchar(500) NOT NULL,
+  [Branch] nvarchar(500) NOT NULL,
+  [IFSCCode] nvarchar(500) NOT NULL,
+  [Remarks] nvarchar(500) NOT NULL
+);
+CREATE TABLE [Items] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Type] int NOT NULL,
+  [HSNSAC] nvarchar(500) NOT NULL,
+  [Name] nvarchar(500) NOT NULL,
+  [Description] nvarchar(500) NOT NULL,
+  [Manufacturer] nvarchar(500) NOT NULL,
+  [Category] nvarchar(500) NOT NULL,
+  [BatchNo] nvarchar(500) NOT NULL,
+  [Expiry] datetime NOT NULL,
+  [MRP] numeric(18,4) NOT NULL,
+  [Unit] nvarchar(500) NOT NULL,
+  [CGST] numeric(18,4) NOT NULL,
+  [SGST] numeric(18,4) NOT NULL,
+  [IGST] numeric(18,4) NOT NULL,
+  [Cess] numeric(18,4) NOT NULL,
+  [OpeningStockQuantity] numeric(18,4) NOT NULL,
+  [OpeningStockValue] numeric(18,4) NOT NULL,
+  [RetailPrice] numeric(18,4) NOT NULL,
+  [WholesalePrice] numeric(18,4) NOT NULL,
+  [Status] int NOT NULL
+);
+CREATE TABLE [Transactions] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Type] int NOT NULL,
+  [Series] nvarchar(500) NOT NULL,
+  [TransactionNo] int NOT NULL,
+  [InternalReference] int NOT NULL,
+  [ReferenceNo] nvarchar(500) NOT NULL,
+  [TransactionDate] datetime NOT NULL,
+  [ValueDate] datetime NOT NULL,
+  [Debit] int NOT NULL,
+  [Credit] int NOT NULL,
+  [Amount] numeric(18,4) NOT NULL,
+  [Remarks] nvarchar(500) NOT NULL,
+  [Completed] int NOT NULL,
+  [Audited] int NOT NULL,
+  [UserId] int NOT NULL,
+  [Status] int NOT NULL
+);
+CREATE TABLE [Sales] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Series] nvarchar(500) NOT NULL,
+  [InvoiceNo] int NOT NULL,
+  [InvoiceDate] datetime NOT NULL,
+  [PayByDate] datetime NOT NULL,
+  [PaymentMode] int NOT NULL,
+  [InterstateSale] int NOT NULL,
+  [ReverseCharge] int NOT NULL,
+  [PONo] nvarchar(500) NOT NULL,
+  [SuppliedOn] datetime NOT NULL,
+  [TransportMode] nvarchar(500) NOT NULL,
+  [VehicleNo] nvarchar(500) NOT NULL,
+  [AdvanceReceiptNo] nvarchar(500) NOT NULL,
+  [BillId] int NOT NULL,
+  [ShippedId] int NOT NULL,
+  [BasicAmount] numeric(18,4) NOT NULL,
+  [Discount] numeric(18,4) NOT NULL,
+  [CGST] numeric(18,4) NOT NULL,
+  [SGST] numeric(18,4) NOT NULL,
+  [IGST] numeric(18,4) NOT NULL,
+  [Cess] numeric(18,4) NOT NULL,
+  [HandlingCharge] numeric(18,4) NOT NULL,
+  [InsuranceCharge] numeric(18,4) NOT NULL,
+  [OtherCharge] numeric(18,4) NOT NULL,
+  [Rounding] numeric(18,4) NOT NULL,
+  [ReverseCGST] numeric(18,4) NOT NULL,
+  [ReverseSGST] numeric(18,4) NOT NULL,
+  [ReverseIGST] numeric(18,4) NOT NULL,
+  [ReverseCess] numeric(18,4) NOT NULL,
+  [ERNo] nvarchar(500) NOT NULL,
+  [UserId] int NOT NULL,
+  [Status] int NOT NULL
+);
+CREATE TABLE [SaleDetails] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [SalesId] int NOT NULL,
+  [ItemsId] int NOT NULL,
+  [Description] nvarchar(500) NOT NULL,
+  [Quantity] numeric(18,4) NOT NULL,
+  [Rate] numeric(18,4) NOT NULL,
+  [Discount] numeric(18,4) NOT NULL,
+  [CGST] numeric(18,4) NOT NULL,
+  [SGST] numeric(18,4) NOT NULL,
+  [IGST] numeric(18,4) NOT NULL,
+  [Cess] numeric(18,4) NOT NULL,
+  [SerialNo] nvarchar(500) NOT NULL
+);
+CREATE TABLE [SalesReturn] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Series] nvarchar(500) NOT NULL,
+  [InvoiceNo] int NOT NULL,
+  [InvoiceDate] datetime NOT NULL,
+  [PaymentMode] int NOT NULL,
+  [InterstateSale] int NOT NULL,
+  [ReverseCharge] int NOT NULL,
+  [OriginalInvNo] nvarchar(500) NOT NULL,
+  [OriginalInvDate] datetime NOT NULL,
+  [TransportMode] nvarchar(500) NOT NULL,
+  [VehicleNo] nvarchar(500) NOT NULL,
+  [AdvanceReceiptNo] nvarchar(500) NOT NULL,
+  [BillId] int NOT NULL,
+  [BasicAmount] numeric(18,4) NOT NULL,
+  [Discount] numeric(18,4) NOT NULL,
+  [CGST] numeric(18,4) NOT NULL,
+  [SGST] numeric(18,4) NOT NULL,
+  [IGST] numeric(18,4) NOT NULL,
+  [Cess] numeric(18,4) NOT NULL,
+  [HandlingCharge] numeric(18,4) NOT NULL,
+  [InsuranceCharge] numeric(18,4) NOT NULL,
+  [OtherCharge] numeric(18,4) NOT NULL,
+  [Rounding] numeric(18,4) NOT NULL,
+  [ReverseCGST] numeric(18,4) NOT NULL,
+  [ReverseSGST] numeric(18,4) NOT NULL,
+  [ReverseIGST] numeric(18,4) NOT NULL,
+  [ReverseCess] numeric(18,4) NOT NULL,
+  [ERNo] nvarchar(500) NOT NULL,
+  [PayByDate] datetime NOT NULL,
+  [UserId] int NOT NULL,
+  [Status] int NOT NULL
+);
+CREATE TABLE [SaleReturnDetails] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [SalesReturnId] int NOT NULL,
+  [ItemsId] int NOT NULL,
+  [Description] nvarchar(500) NOT NULL,
+  [Quantity] numeric(18,4) NOT NULL,
+  [Rate] numeric(18,4) NOT NULL,
+  [Discount] numeric(18,4) NOT NULL,
+  [CGST] numeric(18,4) NOT NULL,
+  [SGST] numeric(18,4) NOT NULL,
+  [IGST] numeric(18,4) NOT NULL,
+  [Cess] numeric(18,4) NOT NULL,
+  [SerialNo] nvarchar(500) NOT NULL
+);
+CREATE TABLE [Purchases] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Series] nvarchar(500) NOT NULL,
+  [InvoiceNo] int NOT NULL,
+  [InvoiceDate] datetime NOT NULL,
+  [PaymentMode] int NOT NULL,
+  [InterstateSale] int NOT NULL,
+  [ReverseCharge] int NOT NULL,
+  [SupplierInvNo] nvarchar(500) NOT NULL,
+  [SupplierInvDate] datetime NOT NULL,
+  [TransportMode] nvarchar(500) NOT NULL,
+  [VehicleNo] nvarchar(500) NOT NULL,
+  [AdvanceReceiptNo] nvarchar(500) NOT NULL,
+  [BillId] int NOT NULL,
+  [BasicAmount] numeric(18,4) NOT NULL,
+  [Discount] numeric(18,4) NOT NULL,
+  [CGST] numeric(18,4) NOT NULL,
+  [SGST] numeric(18,4) NOT NULL,
+  [IGST] numeric(18,4) NOT NULL,
+  [Cess] numeric(18,4) NOT NULL,
+  [HandlingCharge] numeric(18,4) NOT NULL,
+  [InsuranceCharge] numeric(18,4) NOT NULL,
+  [OtherCharge] numeric(18,4) NOT NULL,
+  [Rounding] numeric(18,4) NOT NULL,
+  [ReverseCGST] numeric(18,4) NOT NULL,
+  [ReverseSGST] numeric(18,4) NOT NULL,
+  [ReverseIGST] numeric(18,4) NOT NULL,
+  [ReverseCess] numeric(18,4) NOT NULL,
+  [ERNo] nvarchar(500) NOT NULL,
+  [PayByDate] datetime NOT NULL,
+  [UserId] int NOT NULL,
+  [Status] int NOT NULL
+);
+CREATE TABLE [PurchaseDetails] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [PurchaseId] int NOT NULL,
+  [ItemsId] int NOT NULL,
+  [Description] nvarchar(500) NOT NULL,
+  [Quantity] numeric(18,4) NOT NULL,
+  [Rate] numeric(18,4) NOT NULL,
+  [Discount] numeric(18,4) NOT NULL,
+  [CGST] numeric(18,4) NOT NULL,
+  [SGST] numeric(18,4) NOT NULL,
+  [IGST] numeric(18,4) NOT NULL,
+  [Cess] numeric(18,4) NOT NULL,
+  [SerialNo] nvarchar(500) NOT NULL
+);
+CREATE TABLE [PurchasesReturn] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [Series] nvarchar(500) NOT NULL,
+  [InvoiceNo] int NOT NULL,
+  [InvoiceDate] datetime NOT NULL,
+  [PaymentMode] int NOT NULL,
+  [InterstateSale] int NOT NULL,
+  [ReverseCharge] int NOT NULL,
+  [OriginalInvNo] nvarchar(500) NOT NULL,
+  [OriginalInvDate] datetime NOT NULL,
+  [TransportMode] nvarchar(500) NOT NULL,
+  [VehicleNo] nvarchar(500) NOT NULL,
+  [AdvanceReceiptNo] nvarchar(500) NOT NULL,
+  [BillId] int NOT NULL,
+  [BasicAmount] numeric(18,4) NOT NULL,
+  [Discount] numeric(18,4) NOT NULL,
+  [CGST] numeric(18,4) NOT NULL,
+  [SGST] numeric(18,4) NOT NULL,
+  [IGST] numeric(18,4) NOT NULL,
+  [Cess] numeric(18,4) NOT NULL,
+  [HandlingCharge] numeric(18,4) NOT NULL,
+  [InsuranceCharge] numeric(18,4) NOT NULL,
+  [OtherCharge] numeric(18,4) NOT NULL,
+  [Rounding] numeric(18,4) NOT NULL,
+  [ReverseCGST] numeric(18,4) NOT NULL,
+  [ReverseSGST] numeric(18,4) NOT NULL,
+  [ReverseIGST] numeric(18,4) NOT NULL,
+  [ReverseCess] numeric(18,4) NOT NULL,
+  [ERNo] nvarchar(500) NOT NULL,
+  [PayByDate] datetime NOT NULL,
+  [UserId] int NOT NULL,
+  [Status] int NOT NULL
+);
+CREATE TABLE [PurchaseReturnDetails] (
+  [Id] INTEGER PRIMARY KEY AUTOINCREMENT,
+  [PurchasesReturnId] int NOT NULL,
+  [ItemsId] int NOT NULL,
+  [Description] nvarchar(500) NOT NULL,
+  [Quantity] numeric(18,4) NOT NULL,
+  [Rate] numeric(18,4) NOT NULL,
+  [Discount] numeric(18,4) NOT NULL,
+  [CGST] numeric(18,4) NOT NULL,
+  [SGST] numeric(18,4) NOT NULL,
+  [IGST] numeric(18,4) NOT NULL,
+  [Cess] numeric(18,4) NOT NULL,
+  [SerialNo] nvarchar(500) NOT NULL
+);
+
+INSERT INTO [Profile] (Name, Address, City, Pincode, StateId, Phone, Fax, Mobile, Email, Website, GSTin, Fiscal) VALUES ('Company Name', '', '', '', 0, '', '', '', '', '', '', '2026-04-01 00:00:00');
+INSERT INTO [BankDetails] (AccountId, AccountNo, AccountType, BankName, Branch, IFSCCode, Remarks) VALUES (0, '', '', '', '', '', '');
+
+INSERT INTO [States] (Name, Code) VALUES
+  ('Jammu and Kashmir', '01'), ('Himachal Pradesh', '02'), ('Punjab', '03'), ('Chandigarh', '04'),
+  ('Uttarakhand', '05'), ('Haryana', '06'), ('Delhi', '07'), ('Rajasthan', '08'), ('Uttar Pradesh', '09'),
+  ('Bihar', '10'), ('Sikkim', '11'), ('Arunachal Pradesh', '12'), ('Nagaland', '13'), ('Manipur', '14'),
+  ('Mizoram', '15'), ('Tripura', '16'), ('Meghalaya', '17'), ('Assam', '18'), ('West Bengal', '19'),
+  ('Jharkhand', '20'), ('Odisha', '21'), ('Chhattisgarh', '22'), ('Madhya Pradesh', '23'), ('Gujarat', '24'),
+  ('Dadra and Nagar Haveli and Daman and Diu', '26'), ('Maharashtra', '27'), ('Karnataka', '29'), ('Goa', '30'),
+  ('Lakshadweep', '31'), ('Kerala', '32'), ('Tamil Nadu', '33'), ('Puducherry', '34'),
+  ('Andaman and Nicobar Islands', '35'), ('Telangana', '36'), ('Andhra Pradesh', '37'), ('Ladakh', '38'),
+  ('Other Territory', '97');
+
+-- Group Type is the GroupType enum: 0 SubGroup (under ParentId), 1 Liabilities, 2 Assets, 3 Sales,
+-- 4 Purchases, 5 Direct Expenses, 6 Direct Incomes, 7 Indirect Expenses, 8 Indirect Incomes, 9 Suspense.
+-- The code names 4 (suppliers), 8 and 9 (bank and cash), 11 (customers) and 22 (ledger 2) by id.
+INSERT INTO [Groups] (Id, ParentId, Name, Type, Status) VALUES
+  (1, 0, 'Capital Account', 1, 1), (2, 0, 'Current Assets', 2, 1), (3, 0, 'Current Liabilities', 1, 1),
+  (4, 3, 'Sundry Creditors', 0, 1), (5, 3, 'Duties & Taxes', 0, 1), (6, 0, 'Fixed Assets', 2, 1),
+  (7, 0, 'Loans (Liability)', 1, 1), (8, 2, 'Bank Accounts', 0, 1), (9, 2, 'Cash-in-Hand', 0, 1),
+  (10, 2, 'Deposits (Asset)', 0, 1), (11, 2, 'Sundry Debtors', 0, 1), (12, 2, 'Stock-in-Hand', 0, 1),
+  (13, 0, 'Sales Accounts', 3, 1), (14, 0, 'Purchase Accounts', 4, 1), (15, 0, 'Direct Expenses', 5, 1),
+  (16, 0, 'Direct Incomes', 6, 1), (17, 0, 'Indirect Expenses', 7, 1), (18, 0, 'Indirect Incomes', 8, 1),
+  (19, 0, 'Suspense A/c', 9, 1), (20, 2, 'Loans & Advances (Asset)', 0, 1), (21, 3, 'Provisions', 0, 1),
+  (22, 1, 'Profit & Loss A/c', 0, 1);
+
+INSERT INTO [Ledgers] (Id, Name, GroupId, OpeningBalance, Status) VALUES
+  (1, 'Cash', 9, 0, 1), (2, 'Profit & Loss A/c', 22, 0, 1), (3, 'Sales', 13, 0, 1), (4, 'Purchases', 14, 0, 1);
