@@ -64,7 +64,7 @@ namespace Simplify.UI
             // whose Act is "stop" does.
             try
             {
-                result = Helper.CheckForLegality();
+                Helper.CheckForLegality();
             }
             catch (Exception)
             {

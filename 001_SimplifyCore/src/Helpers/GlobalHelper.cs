@@ -39,7 +39,7 @@ namespace Simplify.Core.Helpers
         /// "2023-24". The end year is the start date plus one year minus one day, so a 1 January
         /// start gives "2023-23".
         /// </summary>
-        public static string DateTimeToFiscalString(DateTime value)
+        public static string DateTimeToFiscalString(this DateTime value)
         {
             return value.Year + "-" + value.AddYears(1).AddDays(-1).ToString("yy");
         }
@@ -50,7 +50,7 @@ namespace Simplify.Core.Helpers
             return clientType == 11 ? "Customer" : "Supplier";
         }
 
-        public static DateTime EndOfDate(DateTime upto)
+        public static DateTime EndOfDate(this DateTime upto)
         {
             // Rebuilds the date as text and parses it with the current culture, so the result
             // depends on the locale being able to read a year-month-day string.

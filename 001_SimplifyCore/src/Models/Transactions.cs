@@ -1,5 +1,7 @@
 using System;
 using System.Data;
+using System.Linq;
+using Simplify.Core.DataHelpers;
 
 namespace Simplify.Core.Models
 {
@@ -24,6 +26,71 @@ namespace Simplify.Core.Models
         public int Audited { get; set; }
         public int UserId { get; set; }
         public int Status { get; set; }
+
+        /// <summary>
+        /// Returns the highest TransactionNo of this voucher type in the given series plus one; a
+        /// series with no vouchers of the type gives 1.
+        /// </summary>
+        public int NewTransactionNumber(string series)
+        {
+            return Database.Select(new Transactions { Series = series, Type = Type })
+                .Select(a => (int)a["TransactionNo"]).DefaultIfEmpty(0).Max() + 1;
+        }
+
+        /// <summary>
+        /// Posts a stored sales return to the ledgers, the reverse of a sale: the "Sales" ledger
+        /// is debited and the party's ledger credited with the invoice value. forEditing first
+        /// removes the entries already posted for that invoice number.
+        /// </summary>
+        public static void PostSalesReturn(SalesReturn invoice, bool forEditing)
+        {
+            Post(TransactionType.SalesReturn, invoice.Id, invoice.Series, invoice.InvoiceNo, invoice.InvoiceDate,
+                LedgerId("Sales"), invoice.BilledTo.LedgerId, invoice.InvoiceValue, invoice.UserId, forEditing);
+        }
+
+        /// <summary>
+        /// Posts a stored purchase return, the reverse of a purchase: the party's ledger is
+        /// debited and the "Purchases" ledger credited with the invoice value.
+        /// </summary>
+        public static void PostPurchasesReturn(PurchasesReturn invoice, bool forEditing)
+        {
+            Post(TransactionType.PurchasesReturn, invoice.Id, invoice.Series, invoice.InvoiceNo, invoice.InvoiceDate,
+                invoice.BilledTo.LedgerId, LedgerId("Purchases"), invoice.InvoiceValue, invoice.UserId, forEditing);
+        }
+
+        private static int LedgerId(string name)
+        {
+            return Database.Select(new Ledgers { Name = name }).Select(a => (int)a["Id"]).First();
+        }
+
+        private static void Post(TransactionType type, int id, string series, int invoiceNo, DateTime date, int debit, int credit, decimal amount, int userId, bool forEditing)
+        {
+            // Pages find the entries of an invoice by its type and its number as ReferenceNo.
+            var reference = invoiceNo.ToString();
+            if (forEditing)
+            {
+                foreach (var posted in Database.Select(new Transactions { Type = (int)type, ReferenceNo = reference }).ToList())
+                    Database.Delete(new Transactions { Id = (int)posted["Id"] });
+            }
+
+            Database.Insert(new Transactions
+            {
+                Type = (int)type,
+                Series = series,
+                TransactionNo = invoiceNo,
+                InternalReference = id,
+                ReferenceNo = reference,
+                TransactionDate = date,
+                ValueDate = date,
+                Debit = debit,
+                Credit = credit,
+                Amount = amount,
+                Remarks = "",
+                Completed = 1,
+                UserId = userId,
+                Status = 1
+            });
+        }
 
         /// <summary>
         /// Maps one transaction row by column name. Every field is unboxed with a direct cast, so

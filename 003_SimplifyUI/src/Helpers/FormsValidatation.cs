@@ -19,7 +19,7 @@ namespace Simplify.UI.Helpers
         /// </summary>
         /// <param name="page"></param>
         /// <returns></returns>
-        public static bool ValidateForm(Page page)
+        public static bool ValidateForm(this Page page)
         {
             bool result = true;
 
@@ -164,6 +164,29 @@ namespace Simplify.UI.Helpers
             if ((int)row["Id"] != item.Id && title == "Update")
             {
                 MsgBox.Warning("Group Name already exists. Can't create a duplicate.", title);
+                return false;
+            }
+
+            return true;
+        }
+
+        public static bool ValidateTransactions(Simplify.Core.Models.Transactions item, string title = "Add")
+        {
+            if (item.Debit == 0 || item.Credit == 0)
+            {
+                MsgBox.Warning("Choose both the Debit and the Credit ledger. Please check and try again!", title);
+                return false;
+            }
+
+            if (item.Debit == item.Credit)
+            {
+                MsgBox.Warning("Debit and Credit can't be the same ledger. Please check and try again!", title);
+                return false;
+            }
+
+            if (item.Amount <= 0)
+            {
+                MsgBox.Warning("The Amount must be more than zero. Please check and try again!", title);
                 return false;
             }
 

@@ -20,7 +20,7 @@ namespace Simplify.UI.Pages
             btnAdd.Click += (s, e) => { UpdateDetails(); };
             // The page counts as saved when the list has items. Cancel never deletes anything
             // here.
-            btnCancel.Click += (s, e) => { Helpers.Helper.GoBackOrClose((Page)this, CanDelete: false, IsSaved: (lboxItems.Items.Count > 0)); };
+            btnCancel.Click += (s, e) => { Helpers.Helper.GoBackOrClose((Page)this, false, (lboxItems.Items.Count > 0)); };
             btnAddItems.Click += (s, e) => { ShowGoodServicePage(); };
             tabDetails.SelectionChanged += (s, e) => 
             {
@@ -86,7 +86,7 @@ namespace Simplify.UI.Pages
             };
             // Insert returns the new row id, and a value above 0 means the header was stored.
             // Items are written only after that.
-            int id = Core.DataHelpers.Database.Insert(newPurchase, withSelectedItem: true);
+            int id = Core.DataHelpers.Database.Insert(newPurchase, returnIdentity: true);
             if (id > 0)
             {
                 // Items take the new header id so the inserted detail rows belong to this return.

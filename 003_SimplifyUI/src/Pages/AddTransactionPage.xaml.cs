@@ -18,8 +18,8 @@ namespace Simplify.UI.Pages
         public AddTransactionPage(TransactionType tranType)
         {
             InitializeComponent();
-            if (tranType == TransactionType.Receipt) Title = "New Receipt Voucher";
-            else if (tranType == TransactionType.Payment) Title = "New Payment Voucher";
+            if (tranType == TransactionType.Receipts) Title = "New Receipt Voucher";
+            else if (tranType == TransactionType.Payments) Title = "New Payment Voucher";
             else if (tranType == TransactionType.Journal) Title = "New Journal Voucher";
             else if (tranType == TransactionType.Contra) Title = "New Contra Voucher";
             else Title = "New Unknown Voucher";
@@ -89,9 +89,9 @@ namespace Simplify.UI.Pages
             // Receipts must debit, payments must credit, and contra must use on both sides a
             // ledger in group 8 or 9, the cash and bank ledgers; journals allow any active ledger
             // on either side.
-            if (tranType == TransactionType.Receipt)
+            if (tranType == TransactionType.Receipts)
                 debitLedgerList = ledgerList.Where(a => a.GroupId == 8 || a.GroupId == 9).ToList();
-            else if (tranType == TransactionType.Payment)
+            else if (tranType == TransactionType.Payments)
                 creditLedgerList = ledgerList.Where(a => a.GroupId == 8 || a.GroupId == 9).ToList();
             else if (tranType == TransactionType.Contra)
             {

@@ -1,7 +1,6 @@
 using Simplify.Core;
 using Simplify.Core.DataHelpers;
 using Simplify.Core.Models;
-using Simplify.Core.Models.Reports;
 using Simplify.UI.Helpers;
 using System;
 using System.Collections.ObjectModel;

@@ -10,9 +10,10 @@ namespace Simplify.UI.Pages
     /// </summary>
     public partial class PrintPage : Page
     {
-        public PrintPage(string content)
+        public PrintPage(string content, string title = "Print")
         {
             InitializeComponent();
+            Title = title;
 
             btnPrint.Click += (s, e) =>
             {

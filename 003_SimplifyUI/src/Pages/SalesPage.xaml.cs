@@ -86,12 +86,12 @@ namespace Simplify.UI.Pages
             if (template == "") return;
 
             var sql = "SELECT * FROM SaleDetails WHERE SalesId=" + inv.Id;
-            foreach (var r in Database.Query(sql))
+            foreach (var row in Database.Query(sql))
             {
                 // Line items are read here, before the template work, so that the repeat block
                 // further down has rows to fill. They are added to the list that the invoice
                 // object already holds.
-                inv.Item.Add(SaleDetails.GetData(r));
+                inv.Item.Add(SaleDetails.GetData(row));
             }
 
             var comp = Profile.GetData(Database.Select(new Profile()).FirstOrDefault());

@@ -102,11 +102,11 @@ namespace Simplify.UI.Pages
         {
             _tranType = (int)tranType;
             this.InitializeComponent();
-            if (tranType == TransactionType.Receipt)
+            if (tranType == TransactionType.Receipts)
             {
                 Title = "Receipt Vouchers";
             }
-            else if (tranType == TransactionType.Payment)
+            else if (tranType == TransactionType.Payments)
             {
                 Title = "Payment Vouchers";
             }

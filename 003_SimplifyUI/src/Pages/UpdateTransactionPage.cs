@@ -20,11 +20,11 @@ namespace Simplify.UI.Pages
         {
             this.newItem = item;
             this.InitializeComponent();
-            if (tranType == TransactionType.Receipt)
+            if (tranType == TransactionType.Receipts)
             {
                 Title = "Update Receipt Voucher # " + newItem.TransactionNo.ToString();
             }
-            else if (tranType == TransactionType.Payment)
+            else if (tranType == TransactionType.Payments)
             {
                 Title = "Update Payment Voucher # " + newItem.TransactionNo.ToString();
             }
@@ -113,13 +113,13 @@ namespace Simplify.UI.Pages
             List<Ledgers> lstDebit = lstLedgers.ToList();
             List<Ledgers> lstCredit = lstLedgers.ToList();
 
-            if (tranType == TransactionType.Receipt)
+            if (tranType == TransactionType.Receipts)
             {
                 // Receipts restrict the debit side to groups 8 and 9; payments do the same for
                 // credit, contra for both.
                 lstDebit = lstLedgers.Where((a) => a.GroupId == 8 || a.GroupId == 9).ToList();
             }
-            else if (tranType == TransactionType.Payment)
+            else if (tranType == TransactionType.Payments)
             {
                 lstCredit = lstLedgers.Where((a) => a.GroupId == 8 || a.GroupId == 9).ToList();
             }
