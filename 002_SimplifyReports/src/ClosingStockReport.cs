@@ -664,6 +664,7 @@ namespace Simplify.Reports
             // This is the only report that prints the start date, because it alone honours the
             // caller's from.
             html = html.Replace("{{STARTDATE}}", "from " + from.ToString("dd-MM-yyyy"));
+            html = html.Replace("{{FILTERVALUE}}", "");
             html = html.Replace("{{UPTO}}", upto.ToString("dd-MM-yyyy"));
 
             string inner = "";
@@ -835,6 +836,7 @@ namespace Simplify.Reports
             from = profile.Fiscal;
 
             html = html.Replace("{{STARTDATE}}", "");
+            html = html.Replace("{{FILTERVALUE}}", "");
             html = html.Replace("{{UPTO}}", upto.ToString("dd-MM-yyyy"));
 
             string inner = "";
@@ -957,6 +959,7 @@ namespace Simplify.Reports
             from = profile.Fiscal;
 
             html = html.Replace("{{STARTDATE}}", "");
+            html = html.Replace("{{FILTERVALUE}}", "");
             html = html.Replace("{{UPTO}}", upto.ToString("dd-MM-yyyy"));
 
             string inner = "";
@@ -1078,6 +1081,7 @@ namespace Simplify.Reports
             from = profile.Fiscal;
 
             html = html.Replace("{{STARTDATE}}", "");
+            html = html.Replace("{{FILTERVALUE}}", "");
             html = html.Replace("{{UPTO}}", upto.ToString("dd-MM-yyyy"));
 
             string inner = "";
@@ -1199,6 +1203,7 @@ namespace Simplify.Reports
             from = profile.Fiscal;
 
             html = html.Replace("{{STARTDATE}}", "");
+            html = html.Replace("{{FILTERVALUE}}", "");
             html = html.Replace("{{UPTO}}", upto.ToString("dd-MM-yyyy"));
 
             string inner = "";

@@ -1,8 +1,12 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Simplify.Core.DataHelpers;
+using Simplify.Core.Models;
+using Simplify.Reports;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,6 +30,13 @@ namespace Simplify.Tests
             File.WriteAllBytes(file, new byte[0]);
             Database.Filename = file;
             Database.NonQuery(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "company.sql")));
+
+            // The detail models cache the items, the return models the accounts and GSTR-1 the
+            // profile and states, each once per process, as a program run opens one company; each
+            // test's company starts with them empty.
+            foreach (var type in new[] { typeof(SaleDetails), typeof(PurchaseDetails), typeof(SaleReturnDetails), typeof(PurchaseReturnDetails), typeof(SalesReturn), typeof(PurchasesReturn), typeof(GSTR1Report) })
+                foreach (var field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(a => !a.IsLiteral && !a.IsInitOnly))
+                    field.SetValue(null, null);
             return file;
         }
     }

@@ -1,0 +1,81 @@
+using System;
+using System.Linq;
+using Simplify.Core;
+using Simplify.Core.DataHelpers;
+using Simplify.Core.Models;
+using Simplify.Reports;
+using Xunit;
+
+namespace Simplify.Tests
+{
+    public class PostingTests
+    {
+        private static readonly DateTime From = new DateTime(2026, 4, 1), Upto = new DateTime(2026, 6, 30, 23, 59, 59);
+
+        public PostingTests()
+        {
+            TestDatabase.Create();
+        }
+
+        /// <summary>
+        /// A party as the account page makes one: its ledger under the given group, then the account.
+        /// </summary>
+        private static int Party(string name, int groupId, out int ledgerId)
+        {
+            ledgerId = Database.Insert(new Ledgers { Name = name, GroupId = groupId, Status = 1 }, true);
+            return Database.Insert(new Accounts { Name = name, LedgerId = ledgerId, Status = 1 }, true);
+        }
+
+        [Fact]
+        public void SalesReturnIsPostedOnceAndShownInThePartyLedger()
+        {
+            int account = Party("Ravi Traders", 11, out int ledger);
+            var invoice = new SalesReturn { Series = "A", InvoiceNo = 7, InvoiceDate = new DateTime(2026, 5, 10), BillId = account, BasicAmount = 1000m, CGST = 90m, SGST = 90m, Status = 1 };
+            invoice.Id = Database.Insert(invoice, returnIdentity: true);
+            Assert.True(invoice.Id > 0);
+
+            Transactions.PostSalesReturn(invoice, false);
+            invoice.BasicAmount = 500m;
+            Transactions.PostSalesReturn(invoice, true);
+
+            var posted = Database.GetList<Transactions>().Single();
+            Assert.Equal((int)TransactionType.SalesReturn, posted.Type);
+            Assert.Equal("7", posted.ReferenceNo);
+            Assert.Equal(3, posted.Debit);
+            Assert.Equal(ledger, posted.Credit);
+            Assert.Equal(680m, posted.Amount);
+
+            var report = LedgerReport.Prepare(ledger, From, Upto);
+            Assert.Contains("SR-7", report);
+            Assert.Contains("Sales</a>", report);
+            Assert.Contains("680.00", report);
+        }
+
+        [Fact]
+        public void PurchasesReturnDebitsTheSupplier()
+        {
+            int account = Party("Mehta Supplies", 4, out int ledger);
+            var invoice = new PurchasesReturn { Series = "A", InvoiceNo = 3, InvoiceDate = new DateTime(2026, 5, 12), BillId = account, BasicAmount = 200m, IGST = 36m, Status = 1 };
+            invoice.Id = Database.Insert(invoice, true);
+
+            Transactions.PostPurchasesReturn(invoice, false);
+
+            var posted = Database.GetList<Transactions>().Single();
+            Assert.Equal((int)TransactionType.PurchasesReturn, posted.Type);
+            Assert.Equal(ledger, posted.Debit);
+            Assert.Equal(4, posted.Credit);
+            Assert.Contains("PR-3", LedgerReport.Prepare(ledger, From, Upto));
+        }
+
+        [Fact]
+        public void VoucherNumbersRunPerSeriesAndType()
+        {
+            foreach (var t in new[] { (1, "A", 4), (1, "B", 9), (2, "A", 7) })
+                Database.Insert(new Transactions { Type = t.Item1, Series = t.Item2, TransactionNo = t.Item3, TransactionDate = From, ValueDate = From });
+
+            Assert.Equal(5, new Transactions { Type = 1 }.NewTransactionNumber("A"));
+            Assert.Equal(8, new Transactions { Type = 2 }.NewTransactionNumber("A"));
+            Assert.Equal(1, new Transactions { Type = 1 }.NewTransactionNumber("C"));
+        }
+    }
+}
