@@ -1,0 +1,62 @@
+using System;
+using Simplify.Core.DataHelpers;
+using Simplify.Core.Helpers;
+using Simplify.Core.Models;
+using Xunit;
+
+namespace Simplify.Tests
+{
+    /// <summary>
+    /// The invoice rules the entry pages and printed invoices rest on.
+    /// </summary>
+    public class ModelTests
+    {
+        public ModelTests()
+        {
+            TestDatabase.Create();
+        }
+
+        [Fact]
+        public void InvoiceTotalsFollowTheLinesAndTheInterstateSwitch()
+        {
+            var sale = new Sales { HandlingCharge = 10m, Rounding = -0.2m };
+            sale.Item.Add(new SaleDetails { Quantity = 2, Rate = 50.25m, Discount = 5m, CGST = 9, SGST = 9 });
+            sale.Item.Add(new SaleDetails { Quantity = 1, Rate = 100m, CGST = 2.5m, SGST = 2.5m });
+
+            // 95.50 at 9% is 8.595, rounded to 8.60 for each half; 100 at 2.5% is 2.50. As IGST the
+            // rates are added first: 95.50 at 18% is 17.19.
+            Assert.Equal(195.50m, sale.TotalSubTotal);
+            Assert.Equal(11.10m, sale.TotalCGST);
+            Assert.Equal(217.70m, sale.GrandTotal);
+            Assert.Equal(227.50m, sale.GrandTotalIncludingCharges);
+
+            sale.InterstateSale = 1;
+            Assert.Equal(0m, sale.TotalCGST);
+            Assert.Equal(22.19m, sale.TotalIGST);
+            sale.InterstateSale = 0;
+            Assert.Equal(11.10m, sale.TotalSGST);
+            Assert.Equal(0m, sale.TotalIGST);
+        }
+
+        [Fact]
+        public void InvoiceNumbersRunPerSeries()
+        {
+            Database.Insert(new Sales { Series = "A", InvoiceNo = 41 });
+            Database.Insert(new Sales { Series = "O'Neil", InvoiceNo = 3 });
+            Database.Insert(new PurchasesReturn { Series = "A", InvoiceNo = 2 });
+
+            Assert.Equal(42, new Sales().NewInvoiceNumber("A"));
+            Assert.Equal(4, new Sales().NewInvoiceNumber("O'Neil"));
+            Assert.Equal(1, new Sales().NewInvoiceNumber("B"));
+            Assert.Equal(3, new PurchasesReturn().NewInvoiceNumber("A"));
+            Assert.Equal(1, new Purchases().NewInvoiceNumber("A"));
+        }
+
+        [Fact]
+        public void FiscalYearAndEndOfDay()
+        {
+            Assert.Equal("2026-27", new DateTime(2026, 4, 1).DateTimeToFiscalString());
+            Assert.Equal(new DateTime(2027, 3, 31, 23, 59, 59), new DateTime(2027, 3, 31, 8, 30, 0).EndOfDate());
+        }
+    }
+}
