@@ -26,6 +26,38 @@ namespace Simplify.Tests
             return Database.Insert(new Accounts { Name = name, LedgerId = ledgerId, Status = 1 }, true);
         }
 
+        /// <summary>
+        /// A sale and a purchase stored as the Add pages store them, with lines, then posted; the
+        /// Update pages post again for editing.
+        /// </summary>
+        [Fact]
+        public void SalesAndPurchasesArePostedToThePartiesAndTheTrialBalance()
+        {
+            int customer = Party("Ravi Traders", 11, out int customerLedger);
+            int supplier = Party("Mehta Supplies", 4, out int supplierLedger);
+            var sale = new Sales { Series = "A", InvoiceNo = 1, InvoiceDate = new DateTime(2026, 5, 2), BillId = customer, ShippedId = customer, BasicAmount = 1000m, Discount = 100m, CGST = 81m, SGST = 81m, Status = 1 };
+            sale.Id = Database.Insert(sale, true);
+            Database.BulkInsert(new[] { new SaleDetails { SalesId = sale.Id, ItemsId = 1, Quantity = 10, Rate = 100, Discount = 100, CGST = 9, SGST = 9 } }.ToList(), true);
+            var purchase = new Purchases { Series = "A", InvoiceNo = 1, InvoiceDate = new DateTime(2026, 5, 1), BillId = supplier, BasicAmount = 600m, IGST = 108m, Status = 1 };
+            purchase.Id = Database.Insert(purchase, true);
+
+            Transactions.PostSales(sale, false);
+            Transactions.PostPurchases(purchase, false);
+            Transactions.PostSales(sale, true);
+            Transactions.PostPurchases(purchase, true);
+
+            var posted = Database.GetList<Transactions>().OrderBy(a => a.Type).ToList();
+            Assert.Equal(new[] { 5, 7 }, posted.Select(a => a.Type));
+            Assert.Equal((4, supplierLedger, 708m), (posted[0].Debit, posted[0].Credit, posted[0].Amount));
+            Assert.Equal((customerLedger, 3, 1062m), (posted[1].Debit, posted[1].Credit, posted[1].Amount));
+            Assert.Contains("S-1", LedgerReport.Prepare(customerLedger, From, Upto));
+            Assert.Contains("P-1", LedgerReport.Prepare(supplierLedger, From, Upto));
+
+            var trialBalance = new TrialBalanceReport().PrepareTB(From, Upto);
+            Assert.Contains("Sales Accounts</a></td><td>-</td><td>1,062.00</td>", trialBalance);
+            Assert.DoesNotContain("Difference in balance", trialBalance);
+        }
+
         [Fact]
         public void SalesReturnIsPostedOnceAndShownInThePartyLedger()
         {

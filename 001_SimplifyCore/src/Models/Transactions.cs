@@ -38,6 +38,27 @@ namespace Simplify.Core.Models
         }
 
         /// <summary>
+        /// Posts a stored sale to the ledgers: the party's ledger is debited and the "Sales"
+        /// ledger credited with the invoice value. forEditing first removes the entries already
+        /// posted for that invoice number.
+        /// </summary>
+        public static void PostSales(Sales invoice, bool forEditing)
+        {
+            Post(TransactionType.Sales, invoice.Id, invoice.Series, invoice.InvoiceNo, invoice.InvoiceDate,
+                invoice.BilledTo.LedgerId, LedgerId("Sales"), invoice.InvoiceValue, invoice.UserId, forEditing);
+        }
+
+        /// <summary>
+        /// Posts a stored purchase: the "Purchases" ledger is debited and the party's ledger
+        /// credited with the invoice value.
+        /// </summary>
+        public static void PostPurchases(Purchases invoice, bool forEditing)
+        {
+            Post(TransactionType.Purchases, invoice.Id, invoice.Series, invoice.InvoiceNo, invoice.InvoiceDate,
+                LedgerId("Purchases"), invoice.BilledTo.LedgerId, invoice.InvoiceValue, invoice.UserId, forEditing);
+        }
+
+        /// <summary>
         /// Posts a stored sales return to the ledgers, the reverse of a sale: the "Sales" ledger
         /// is debited and the party's ledger credited with the invoice value. forEditing first
         /// removes the entries already posted for that invoice number.
@@ -68,10 +89,7 @@ namespace Simplify.Core.Models
             // Pages find the entries of an invoice by its type and its number as ReferenceNo.
             var reference = invoiceNo.ToString();
             if (forEditing)
-            {
-                foreach (var posted in Database.Select(new Transactions { Type = (int)type, ReferenceNo = reference }).ToList())
-                    Database.Delete(new Transactions { Id = (int)posted["Id"] });
-            }
+                RemovePosted(type, invoiceNo);
 
             Database.Insert(new Transactions
             {
@@ -90,6 +108,15 @@ namespace Simplify.Core.Models
                 UserId = userId,
                 Status = 1
             });
+        }
+
+        /// <summary>
+        /// Removes the ledger entries posted for an invoice of the given type and number.
+        /// </summary>
+        public static void RemovePosted(TransactionType type, int invoiceNo)
+        {
+            foreach (var posted in Database.Select(new Transactions { Type = (int)type, ReferenceNo = invoiceNo.ToString() }).ToList())
+                Database.Delete(new Transactions { Id = (int)posted["Id"] });
         }
 
         /// <summary>

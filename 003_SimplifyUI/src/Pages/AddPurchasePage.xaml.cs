@@ -84,7 +84,7 @@ namespace Simplify.UI.Pages
             // Header totals are summed from the line items at save time, so they always match the
             // lines being stored. Example: two lines of 2 × 50 and 1 × 30 give a BasicAmount of
             // 130.
-            int id = Database.Insert(new Purchases
+            var newPurchase = new Purchases
             {
                 Id = purchase.Id,
                 PaymentMode = purchase.PaymentMode,
@@ -118,7 +118,8 @@ namespace Simplify.UI.Pages
                 VehicleNo = purchase.VehicleNo,
                 PayByDate = purchase.PayByDate,
                 Status = 1
-            }, true);
+            };
+            int id = Database.Insert(newPurchase, true);
             // If the header insert returns zero or less, no lines are written.
             if (id > 0)
             {
@@ -134,6 +135,8 @@ namespace Simplify.UI.Pages
                 // data stays on screen.
                 if (i > 0)
                 {
+                    newPurchase.Id = id;
+                    Transactions.PostPurchases(newPurchase, false);
                     MsgBox.Information("Purchase Invoice added successfully.", "Add");
                     ResetBindings();
                 }

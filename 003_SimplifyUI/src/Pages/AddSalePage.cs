@@ -109,7 +109,7 @@ namespace Simplify.UI.Pages
             sale.Series = Helper.Series();
             var total = Math.Round(sale.GrandTotalIncludingCharges);
 
-            var salesId = Database.Insert(new Sales()
+            var newSale = new Sales()
             {
                 Id = sale.Id,
                 PaymentMode = sale.PaymentMode,
@@ -144,7 +144,8 @@ namespace Simplify.UI.Pages
                 VehicleNo = sale.VehicleNo,
                 PayByDate = sale.PayByDate,
                 Status = 1
-            }, true);
+            };
+            var salesId = Database.Insert(newSale, true);
 
             // Lines are saved only after the header gets an id above zero, because each line needs
             // that id as SalesId.
@@ -155,6 +156,8 @@ namespace Simplify.UI.Pages
 
                 if (Database.BulkInsert(sale.Item.ToList(), true) > 0)
                 {
+                    newSale.Id = salesId;
+                    Transactions.PostSales(newSale, false);
                     MsgBox.Information("Sale Invoice added successfully.", "Add");
                     // A new empty Sales replaces the saved one, so the next invoice starts clean.
                     ResetBindings();

@@ -120,6 +120,7 @@ namespace Simplify.UI.Pages
                 // inserted. Otherwise the user stays on the page.
                 if (Database.BulkInsert(sale.Item.ToList(), true) > 0)
                 {
+                    Transactions.PostSales(sales, true);
                     MsgBox.Information("Sale Invoice updated successfully.", "Update");
                     NavigationService.GoBack();
                 }

@@ -141,6 +141,7 @@ namespace Simplify.UI.Pages
                 // inserted; otherwise the page stays open.
                 if (Database.BulkInsert(this.purchase.Item.ToList(), true) > 0)
                 {
+                    Transactions.PostPurchases(updated, true);
                     MsgBox.Information("Purchase Invoice updated successfully.", "Update");
                     this.NavigationService.GoBack();
                 }
