@@ -170,7 +170,11 @@ namespace System.Data.SqlServerCe
         }
     }
 
-    internal sealed class SqlCeRecord : IDataRecord
+    /// <summary>
+    /// One row. As a type descriptor it shows each column as a read-only property, so binding
+    /// paths such as DisplayMemberPath="Name" read the column.
+    /// </summary>
+    internal sealed class SqlCeRecord : ComponentModel.CustomTypeDescriptor, IDataRecord
     {
         private readonly string[] names;
         private readonly object[] values;
@@ -179,6 +183,32 @@ namespace System.Data.SqlServerCe
         {
             this.names = names;
             this.values = values;
+        }
+
+        public override ComponentModel.PropertyDescriptorCollection GetProperties() =>
+            new ComponentModel.PropertyDescriptorCollection(names.Select((n, i) => (ComponentModel.PropertyDescriptor)new Column(n, i, GetFieldType(i))).ToArray(), true);
+
+        public override ComponentModel.PropertyDescriptorCollection GetProperties(Attribute[] attributes) => GetProperties();
+
+        private sealed class Column : ComponentModel.PropertyDescriptor
+        {
+            private readonly int ordinal;
+            private readonly Type type;
+
+            public Column(string name, int ordinal, Type type) : base(name, null)
+            {
+                this.ordinal = ordinal;
+                this.type = type;
+            }
+
+            public override Type ComponentType => typeof(SqlCeRecord);
+            public override bool IsReadOnly => true;
+            public override Type PropertyType => type;
+            public override object GetValue(object component) => ((SqlCeRecord)component).values[ordinal];
+            public override bool CanResetValue(object component) => false;
+            public override void ResetValue(object component) => throw new NotSupportedException();
+            public override void SetValue(object component, object value) => throw new NotSupportedException();
+            public override bool ShouldSerializeValue(object component) => false;
         }
 
         public int FieldCount => values.Length;

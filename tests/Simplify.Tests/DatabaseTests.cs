@@ -75,6 +75,18 @@ namespace Simplify.Tests
             Assert.Equal("Company Name", Database.GetList<Profile>().Single().Name);
         }
 
+        /// <summary>
+        /// The account and profile pages bind the State combo to these records by column name.
+        /// </summary>
+        [Fact]
+        public void QueryRecordsShowTheirColumnsToBinding()
+        {
+            var state = Database.Query("SELECT Id, Name FROM States ORDER BY Name").First();
+            var columns = System.ComponentModel.TypeDescriptor.GetProperties(state);
+            Assert.Equal("Andaman and Nicobar Islands", columns["Name"].GetValue(state));
+            Assert.Equal(33, columns["Id"].GetValue(state));
+        }
+
         [Fact]
         public void ForceScriptRunsOnceAndSkipsFailingLines()
         {

@@ -39,6 +39,19 @@ namespace Simplify.Tests
         }
 
         [Fact]
+        public void LinesFindAProductAddedAfterTheFirstLineWasBuilt()
+        {
+            new SaleDetails();
+            new SaleReturnDetails();
+            new PurchaseReturnDetails();
+            int id = Database.Insert(new Items { Name = "Steel Bottle", BatchNo = "B12", Expiry = new DateTime(2027, 1, 31), Status = 1 }, true);
+
+            Assert.Equal("Steel Bottle", new SaleDetails { ItemsId = id }.GoodService);
+            Assert.Equal("B12", new SaleReturnDetails { ItemsId = id }.BatchNo);
+            Assert.Equal(new DateTime(2027, 1, 31), new PurchaseReturnDetails { ItemsId = id }.Expiry);
+        }
+
+        [Fact]
         public void InvoiceNumbersRunPerSeries()
         {
             Database.Insert(new Sales { Series = "A", InvoiceNo = 41 });

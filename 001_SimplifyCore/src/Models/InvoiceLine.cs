@@ -27,10 +27,19 @@ namespace Simplify.Core.Models
         private decimal _Cess;
         private string _SerialNo;
         /// <summary>
-        /// Shared by every instance and filled once, by the first constructor call in the process.
-        /// Stock added later is not seen by the lookups below.
+        /// Shared by every instance and filled by the first constructor call in the process;
+        /// Product reads it again when a product added later is not in it.
         /// </summary>
         private static ObservableCollection<Items> items;
+
+        private Items Product
+        {
+            get
+            {
+                if (!items.Any(a => a.Id == ItemsId)) items = new ObservableCollection<Items>(Database.GetList<Items>());
+                return items.Where(a => a.Id == ItemsId).FirstOrDefault();
+            }
+        }
         /// <summary>
         /// The empty delegate means the event always has at least one handler.
         /// </summary>
@@ -205,14 +214,14 @@ namespace Simplify.Core.Models
             get
             {
                 // Finds the first stock entry whose Id equals ItemsId.
-                return items.Where(a => a.Id == ItemsId).FirstOrDefault().Name;
+                return Product.Name;
             }
         }
         public string ProductWithBatchNo
         {
             get
             {
-                Items OBJ = items.Where(a => a.Id == ItemsId).FirstOrDefault();
+                Items OBJ = Product;
                 // The batch suffix is added only when BatchNo is non-empty. Example: "Syrup" with
                 // batch "B12" gives "Syrup - B12"; with no batch it gives "Syrup".
                 return OBJ.Name + (OBJ.BatchNo.Length > 0 ? " - " + OBJ.BatchNo : "");
@@ -222,14 +231,14 @@ namespace Simplify.Core.Models
         {
             get
             {
-                return items.Where(a => a.Id == ItemsId).FirstOrDefault().BatchNo;
+                return Product.BatchNo;
             }
         }
         public DateTime Expiry
         {
             get
             {
-                return Convert.ToDateTime(items.Where(a => a.Id == ItemsId).FirstOrDefault().Expiry);
+                return Convert.ToDateTime(Product.Expiry);
             }
         }
         public decimal SubTotal

@@ -321,15 +321,15 @@ namespace Simplify.UI.Helpers
         public static string RupeesInwords(decimal money)
         {
             string retval = "";
+            money = Math.Round(money, 2);
 
             // The split relies on the decimal's string form using "." as the separator.
             if (money.ToString().Contains("."))
             {
                 // Rupees beyond the int range make Convert.ToInt32 throw.
                 var rupees = Convert.ToInt32(money.ToString().Substring(0, money.ToString().IndexOf(".")));
-                // Paise are read as the literal digits after the point. For example, 12.50 gives
-                // 50 and 12.5 gives 5.
-                var paise = Convert.ToInt32(money.ToString().Substring(money.ToString().IndexOf(".") + 1));
+                // Paise are the two decimals of the rounded amount. For example, 12.5 gives 50.
+                var paise = (int)((money - rupees) * 100);
 
                 var rups = InWords(rupees);
                 var pss = InWords(paise);

@@ -67,7 +67,7 @@ namespace Simplify.UI.Pages
                 ParentId = newItem.ParentId,
 
                 Type = newItem.Type,
-                Status = newItem.Status
+                Status = 1
             };
             var ret = Database.Insert(account);
             // Only a positive return value counts as a successful insert.

@@ -21,9 +21,10 @@ namespace Simplify.UI.Pages
 
             Loaded += (s, e) =>
             {
-                // There is at most one bank record per account. Only the first match is used.
+                // There is at most one bank record per account. Select leaves an AccountId of 0
+                // (the company's own) out of its filter, so the row is matched here.
                 var res = Database.Select(new BankDetails() { AccountId = AccountId });
-                var row = res.FirstOrDefault();
+                var row = res.FirstOrDefault(a => (int)a["AccountId"] == AccountId);
 
                 if (row == null)
                 {

@@ -19,6 +19,7 @@ namespace Simplify.UI.Pages
         /// </summary>
         private dynamic thisInvoice;
         private dynamic myItem;
+        private dynamic editedItem;
         private bool wasUpdating;
         private ThisItem thisItem;
         /// <summary>
@@ -31,9 +32,9 @@ namespace Simplify.UI.Pages
         public ProductDialogPage(dynamic invoice, dynamic item, dynamic emptyItem)
         {
             thisInvoice = invoice;
-            // The empty item only supplies a runtime type name; AddItem builds fresh SaleDetails
-            // or PurchaseDetails from it.
+            // The empty item only supplies a runtime type; AddItem builds fresh lines of that type.
             myItem = emptyItem;
+            editedItem = item;
 
             InitializeComponent();
 
@@ -41,6 +42,8 @@ namespace Simplify.UI.Pages
             {
                 AddItem();
             };
+
+            btnCancel.Click += (s, e) => Application.Current.Windows.OfType<DialogHostWindow>().SingleOrDefault().Close();
 
             tboxDiscount.PreviewKeyUp += (s, e) =>
             {
@@ -149,20 +152,8 @@ namespace Simplify.UI.Pages
             if (item == null)
                 return;
 
-            string type = myItem.GetType().Name;
-            dynamic currentObj = myItem;
-            dynamic freeObj = myItem;
-
-            if (type == "SaleDetails")
-            {
-                currentObj = new SaleDetails();
-                freeObj = new SaleDetails();
-            }
-            else if (type == "PurchaseDetails")
-            {
-                currentObj = new PurchaseDetails();
-                freeObj = new PurchaseDetails();
-            }
+            dynamic currentObj = Activator.CreateInstance(myItem.GetType());
+            dynamic freeObj = Activator.CreateInstance(myItem.GetType());
 
             currentObj.ItemsId = item.Id;
             currentObj.Quantity = thisItem.Quantity;
@@ -182,9 +173,9 @@ namespace Simplify.UI.Pages
             {
                 freeObj.ItemsId = item.Id;
                 freeObj.Quantity = addingFreeQuantity;
-                // The free line is priced at zero but keeps the product's tax rates.
+                // The free line is priced at zero, with no discount, but keeps the product's tax rates.
                 freeObj.Rate = 0;
-                freeObj.Discount = thisItem.Discount;
+                freeObj.Discount = 0;
                 freeObj.SerialNo = "";
                 freeObj.Description = "";
                 freeObj.CGST = thisInvoice.InterstateSale == 1 ? decimal.Zero : item.CGST;
@@ -195,15 +186,8 @@ namespace Simplify.UI.Pages
 
             if (wasUpdating)
             {
-                // The matching line is swapped in place to keep its position; the search uses
-                // ItemsId, so it matches the first line with that product.
-                int foundIndex = -1;
-                foreach (dynamic detail in thisInvoice.Item)
-                {
-                    foundIndex++;
-                    if (detail.ItemsId == currentObj.ItemsId)
-                        break;
-                }
+                // The line opened for editing is swapped in place to keep its position.
+                int foundIndex = thisInvoice.Item.IndexOf(editedItem);
 
                 if (foundIndex != -1)
                 {

@@ -71,7 +71,7 @@ namespace Simplify.UI.Pages
             {
                 Database.Query(string.Format("DELETE FROM Transactions WHERE Type={0} AND ReferenceNo='{1}'", 6, ((PurchasesReturn)item).InvoiceNo));
                 Database.Delete(new PurchasesReturn() { Id = ((PurchasesReturn)item).Id });
-                Database.Query("DELETE FROM PurchaseDetails WHERE PurchaseId=" + ((PurchasesReturn)item).Id);
+                Database.Query("DELETE FROM PurchaseReturnDetails WHERE PurchasesReturnId=" + ((PurchasesReturn)item).Id);
             }
 
             // The list is rebuilt from the database, so the deleted rows disappear and any active

@@ -253,11 +253,11 @@ namespace Simplify.UI.Pages
                 target = target.Replace("{{QTY}}", Helper.ZeroHyphen(item.Quantity));
                 target = target.Replace("{{UOM}}", prod.Unit);
                 target = target.Replace("{{RATE}}", Helper.ZeroHyphen(item.Rate));
-                target = target.Replace("{{BAMT}}", Helper.ZeroHyphen(item.SubTotal));
+                target = target.Replace("{{BAMT}}", Helper.ZeroHyphen(item.Quantity * item.Rate));
                 target = target.Replace("{{DISC}}", Helper.ZeroHyphen(item.Discount));
-                // The discounted amount per row is SubTotal minus Discount. For example, 500 - 50
-                // = 450.
-                decimal da = item.SubTotal - item.Discount;
+                // The discounted amount per row is the SubTotal, quantity x rate less discount. For
+                // example, 500 - 50 = 450.
+                decimal da = item.SubTotal;
                 target = target.Replace("{{PDA}}", Helper.ZeroHyphen(da));
 
                 target = target.Replace("{{CTR}}", Helper.ZeroHyphen(item.CGST));

@@ -74,9 +74,8 @@ namespace Simplify.UI.Pages
             if (newId > 0)
             {
                 acc.Id = newId;
-                // The account is appended to the cache rather than reloaded; the cache is not
-                // re-sorted here.
-                App.accounts.Add(acc);  // Update the in-memory list
+                // The cache is read again, so it holds what the database holds ('' for blank fields).
+                App.accounts = Accounts.GetList();
                 MsgBox.Information("Client Account added successfully.", "Add");
                 ResetBindings();
             }

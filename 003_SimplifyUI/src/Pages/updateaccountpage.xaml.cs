@@ -94,20 +94,8 @@ namespace Simplify.UI.Pages
                 // Try to update.
                 if (Database.Update(data))
                 {
-                    // Remove existing item from list.
-                    foreach (Accounts account in App.accounts.ToList())
-                    {
-                        // Matching is by Id, so every cached account with this Id is removed. The
-                        // ToList copy allows Remove inside the loop.
-                        if (account.Id == data.Id)
-                        {
-                            App.accounts.Remove(account);
-                        }
-                    }
-
-                    // The cache receives the separate Accounts instance built above, not newItem,
-                    // so further edits on the page do not touch the cached entry.
-                    App.accounts.Add(data);
+                    // The cache is read again, so it holds what the database holds.
+                    App.accounts = Accounts.GetList();
 
                     MsgBox.Information("Client Account updated successfully. You may need to modify the related Ledger for any name change, if required.", "Update");
 
