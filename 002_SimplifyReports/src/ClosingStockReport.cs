@@ -707,9 +707,9 @@ namespace Simplify.Reports
                 }
             }
 
-            // Sales are taken off the opening when dated on or before from. The test is <=, not <,
-            // so a sale at the exact from time counts both here and in the window query below.
-            foreach (IDataRecord r in Database.Query(string.Format("SELECT ItemsId, SUM(Quantity) AS Total FROM SaleDetails A RIGHT JOIN Sales B ON B.Id=A.SalesId WHERE B.InvoiceDate<='{0}' GROUP BY ItemsId", from.ToString("yyyy-MM-dd HH:mm:ss"))))
+            // Sales are taken off the opening when dated before from; the window query below
+            // counts those at the from time.
+            foreach (IDataRecord r in Database.Query(string.Format("SELECT ItemsId, SUM(Quantity) AS Total FROM SaleDetails A RIGHT JOIN Sales B ON B.Id=A.SalesId WHERE B.InvoiceDate<'{0}' GROUP BY ItemsId", from.ToString("yyyy-MM-dd HH:mm:ss"))))
             {
                 var item = l.Where(a => a.Id == (int)r[0]).FirstOrDefault();
 
@@ -729,8 +729,8 @@ namespace Simplify.Reports
                 }
             }
 
-            // Purchase returns on or before from reduce the opening, using the same <= boundary.
-            foreach (IDataRecord r in Database.Query(string.Format("SELECT ItemsId, SUM(Quantity) AS Total FROM PurchaseReturnDetails A RIGHT JOIN PurchasesReturn B ON B.Id=A.PurchasesReturnId WHERE B.InvoiceDate<='{0}' GROUP BY ItemsId", from.ToString("yyyy-MM-dd HH:mm:ss"))))
+            // Purchase returns before from reduce the opening, using the same < boundary.
+            foreach (IDataRecord r in Database.Query(string.Format("SELECT ItemsId, SUM(Quantity) AS Total FROM PurchaseReturnDetails A RIGHT JOIN PurchasesReturn B ON B.Id=A.PurchasesReturnId WHERE B.InvoiceDate<'{0}' GROUP BY ItemsId", from.ToString("yyyy-MM-dd HH:mm:ss"))))
             {
                 var item = l.Where(a => a.Id == (int)r[0]).FirstOrDefault();
 
@@ -750,8 +750,8 @@ namespace Simplify.Reports
                 }
             }
 
-            // Sales returns on or before from add back to the opening, using the same <= boundary.
-            foreach (IDataRecord r in Database.Query(string.Format("SELECT ItemsId, SUM(Quantity) AS Total FROM SaleReturnDetails A RIGHT JOIN SalesReturn B ON B.Id=A.SalesReturnId WHERE B.InvoiceDate<='{0}' GROUP BY ItemsId", from.ToString("yyyy-MM-dd HH:mm:ss"))))
+            // Sales returns before from add back to the opening, using the same < boundary.
+            foreach (IDataRecord r in Database.Query(string.Format("SELECT ItemsId, SUM(Quantity) AS Total FROM SaleReturnDetails A RIGHT JOIN SalesReturn B ON B.Id=A.SalesReturnId WHERE B.InvoiceDate<'{0}' GROUP BY ItemsId", from.ToString("yyyy-MM-dd HH:mm:ss"))))
             {
                 var item = l.Where(a => a.Id == (int)r[0]).FirstOrDefault();
 
@@ -1273,8 +1273,8 @@ namespace Simplify.Reports
 
             foreach (Stock k in l)
             {
-                // Of the expiring items, only those whose closing stock is below zero are printed.
-                if (k.Closing < 0)
+                // Of the expiring items, those still in stock are printed.
+                if (k.Closing > 0)
                 {
                     string LinkName = "<a href='#ProductHistoryReport?id=" + k.Name + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
                     string srepeat = repeat;

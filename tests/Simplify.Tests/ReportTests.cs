@@ -150,7 +150,8 @@ namespace Simplify.Tests
         [InlineData("Stock Report", 3, "", "Empty Stock Report|Copper Jug", "Basmati Rice")]
         [InlineData("Stock Report", 4, "", "Negative Stock Report", "Steel Bottle")]
         [InlineData("Stock Report", 5, "", "Positive Stock Report|Basmati Rice|Steel Bottle", "Copper Jug")]
-        [InlineData("Stock Report", 6, "", "Expiring / Expired Stock Report", "Steel Bottle")]
+        // The bottle (19 in stock) expires on 31-01-2027; rice has no expiry.
+        [InlineData("Stock Report", 6, "", "Expiring / Expired Stock Report|Steel Bottle", "Basmati Rice")]
         [InlineData("Day Book", 1, "", "P-1|S-1|S-2|RPT-1|10,321.40", "")]
         // Debits: cash 1385, purchases 7740, debtors 696.40; credits: sales 2081.40, creditors 7740.
         [InlineData("Trial Balance", 1, "", "Cash-in-Hand|Sundry Debtors|Sundry Creditors|2,081.40|9,821.40", "Difference in balance")]
@@ -161,6 +162,16 @@ namespace Simplify.Tests
         public void DialogReportsShowTheData(string title, int type, string filter, string shown, string hidden)
         {
             AssertShows(title.PrepareReports(type, From, Upto, filter), shown, hidden);
+        }
+
+        [Fact]
+        public void BestToBadOpeningLeavesOutASaleOnTheFromDate()
+        {
+            // A picked date is midnight: rice stands at 102 then, and 4 are sold at that instant.
+            var on = new DateTime(2026, 4, 20);
+            Save(new Sales { InvoiceNo = 3, InvoiceDate = on, BillId = Ravi, ShippedId = Ravi, Status = 1 }, "SalesId", Line<SaleDetails>(1, 4, 60, 5));
+            var page = new ClosingStockReport().Prepare(2, on, Upto, "");
+            Assert.Contains("Basmati Rice</a></td><td>Kg</td><td>102</td><td>-</td><td>4</td><td>-</td><td>-</td><td>98</td>", page);
         }
 
         [Fact]
