@@ -87,7 +87,12 @@ namespace Simplify.UI.Helpers
             using (WebClient client = new WebClient())
             {
                 // The upload is started asynchronously and the method returns without waiting for
-                // it or seeing its result.
+                // it. A successful reply, the message for this GSTIN, is stored for StartWindow.
+                client.UploadStringCompleted += (s, e) =>
+                {
+                    if (e.Error == null && !e.Cancelled)
+                        CheckRegistration.GetMessageForThisCompany(e.Result, App.profile.GSTin);
+                };
                 client.UploadStringAsync(new Uri(path), "");
             }
         }
