@@ -31,10 +31,10 @@ namespace Simplify.Tests
             Database.Filename = file;
             Database.NonQuery(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Database", "company.sql")));
 
-            // The detail models cache the items, the return models the accounts and GSTR-1 the
+            // The line models cache the items, the return models the accounts and GSTR-1 the
             // profile and states, each once per process, as a program run opens one company; each
             // test's company starts with them empty.
-            foreach (var type in new[] { typeof(InvoiceLine), typeof(SaleReturnDetails), typeof(PurchaseReturnDetails), typeof(SalesReturn), typeof(PurchasesReturn), typeof(GSTR1Report) })
+            foreach (var type in new[] { typeof(InvoiceLine), typeof(SalesReturn), typeof(PurchasesReturn), typeof(GSTR1Report) })
                 foreach (var field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(a => !a.IsLiteral && !a.IsInitOnly))
                     field.SetValue(null, null);
             return file;

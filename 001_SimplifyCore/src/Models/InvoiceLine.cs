@@ -9,7 +9,7 @@ using System.Linq;
 namespace Simplify.Core.Models
 {
     /// <summary>
-    /// One line of a sale or purchase invoice, bound to views; each kind adds the id of its
+    /// One line of a sale, purchase or return invoice, bound to views; each kind adds the id of its
     /// invoice. Tax rates are held as percentages, and every derived amount is computed on read
     /// rather than stored.
     /// </summary>
