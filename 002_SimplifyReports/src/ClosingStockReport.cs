@@ -298,9 +298,8 @@ namespace Simplify.Reports
                 {
                     string srepeat = repeat;
                     SNo++;
-                    // The link passes the item name as its id and stretches the dates to whole
-                    // days. ProductHistoryReport looks the product up by that text.
-                    string LinkName = "<a href='#ProductHistoryReport?id=" + k.Name + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
+                    // The link passes the item's Id and stretches the dates to whole days.
+                    string LinkName = "<a href='#ProductHistoryReport?id=" + k.Id + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
                     srepeat = srepeat.Replace("{{SNO}}", SNo.ToString());
                     srepeat = srepeat.Replace("{{HSNSAC}}", k.HSNCode);
                     srepeat = srepeat.Replace("{{NAME}}", LinkName);
@@ -372,7 +371,6 @@ namespace Simplify.Reports
             // passed.
             from = profile.Fiscal;
 
-            html = html.Replace("{{PRODUCT}}", filterValue);
             html = html.Replace("{{FROM}}", from.ToString("dd-MM-yyyy"));
             html = html.Replace("{{UPTO}}", upto.ToString("dd-MM-yyyy"));
 
@@ -381,9 +379,9 @@ namespace Simplify.Reports
             string inner2 = "";
             string inner3 = "";
 
-            // The product is found by ProductWithBatchNo, the same name text that the stock report
-            // links pass in.
-            Items li = Items.GetList().Where(a => a.ProductWithBatchNo == filterValue).FirstOrDefault();
+            // The product is found by ProductWithBatchNo, as the report dialog lists it, or by the
+            // Id that the stock report links pass in.
+            Items li = Items.GetList().Where(a => a.ProductWithBatchNo == filterValue || a.Id.ToString() == filterValue).FirstOrDefault();
 
             if (li == null)
             {
@@ -391,6 +389,7 @@ namespace Simplify.Reports
                 // page.
                 return "No history to display.";
             }
+            html = html.Replace("{{PRODUCT}}", li.ProductWithBatchNo);
 
             List<ProductHistory> l = new List<ProductHistory>();
             // Rows are grouped per invoice. Quantity and discount are summed, while rate, combined
@@ -778,7 +777,7 @@ namespace Simplify.Reports
             // and ties go to the item with fewer sales returns.
             foreach (Stock k in l.OrderByDescending(a => a.Sales).ThenBy(a => a.SalesReturns))
             {
-                string LinkName = "<a href='#ProductHistoryReport?id=" + k.Name + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
+                string LinkName = "<a href='#ProductHistoryReport?id=" + k.Id + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
 
                 string srepeat = repeat;
                 SNo++;
@@ -903,7 +902,7 @@ namespace Simplify.Reports
                 // An item that never moved and has no opening stock counts as empty and is listed.
                 if (k.Closing == 0)
                 {
-                    string LinkName = "<a href='#ProductHistoryReport?id=" + k.Name + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
+                    string LinkName = "<a href='#ProductHistoryReport?id=" + k.Id + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
                     string srepeat = repeat;
                     SNo++;
                     srepeat = srepeat.Replace("{{SNO}}", SNo.ToString());
@@ -1025,7 +1024,7 @@ namespace Simplify.Reports
                 // summed over those rows alone.
                 if (k.Closing < 0)
                 {
-                    string LinkName = "<a href='#ProductHistoryReport?id=" + k.Name + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
+                    string LinkName = "<a href='#ProductHistoryReport?id=" + k.Id + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
                     string srepeat = repeat;
                     SNo++;
                     srepeat = srepeat.Replace("{{SNO}}", SNo.ToString());
@@ -1146,7 +1145,7 @@ namespace Simplify.Reports
                 // Only items with closing stock strictly above zero are printed.
                 if (k.Closing > 0)
                 {
-                    string LinkName = "<a href='#ProductHistoryReport?id=" + k.Name + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
+                    string LinkName = "<a href='#ProductHistoryReport?id=" + k.Id + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
                     string srepeat = repeat;
                     SNo++;
                     srepeat = srepeat.Replace("{{SNO}}", SNo.ToString());
@@ -1217,8 +1216,7 @@ namespace Simplify.Reports
                 // 02-03 in non-leap years, and already expired items also qualify.
                 if (i.Expiry.Year!=1900 && i.Expiry <= upto.AddDays(60))
                 {
-                    // The displayed name carries HTML bold and the expiry in MMM/yy form. The
-                    // product link built later uses this decorated name as its id too.
+                    // The displayed name carries HTML bold and the expiry in MMM/yy form.
                     l.Add(new Stock() { Id = i.Id, HSNCode = i.HSNSAC, Name = i.Name + " - Expiry: <b>" + i.Expiry.ToString("MMM/yy") + "</b>", Opening = i.OpeningStockQuantity, UoM = i.Unit });
                 }
             }
@@ -1276,7 +1274,7 @@ namespace Simplify.Reports
                 // Of the expiring items, those still in stock are printed.
                 if (k.Closing > 0)
                 {
-                    string LinkName = "<a href='#ProductHistoryReport?id=" + k.Name + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
+                    string LinkName = "<a href='#ProductHistoryReport?id=" + k.Id + "&from=" + from.ToString("yyyy-MM-dd 00:00:00") + "&upto=" + upto.ToString("yyyy-MM-dd 23:59:59") + "'>" + k.Name + "</a>";
                     string srepeat = repeat;
                     SNo++;
                     srepeat = srepeat.Replace("{{SNO}}", SNo.ToString());

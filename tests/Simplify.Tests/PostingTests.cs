@@ -58,6 +58,27 @@ namespace Simplify.Tests
             Assert.DoesNotContain("Difference in balance", trialBalance);
         }
 
+        /// <summary>
+        /// Invoice numbers restart in each series: editing or deleting B-1 leaves A-1's entry.
+        /// </summary>
+        [Fact]
+        public void EditingOneSeriesKeepsTheOtherSeriesEntry()
+        {
+            int customer = Party("Ravi Traders", 11, out _);
+            var first = new Sales { Series = "A", InvoiceNo = 1, InvoiceDate = new DateTime(2026, 5, 2), BillId = customer, BasicAmount = 120m, Status = 1 };
+            var second = new Sales { Series = "B", InvoiceNo = 1, InvoiceDate = new DateTime(2026, 5, 3), BillId = customer, BasicAmount = 448m, Status = 1 };
+            first.Id = Database.Insert(first, true);
+            second.Id = Database.Insert(second, true);
+
+            Transactions.PostSales(first, false);
+            Transactions.PostSales(second, false);
+            Transactions.PostSales(second, true);
+            Assert.Equal(new[] { "A", "B" }, Database.GetList<Transactions>().Select(a => a.Series).OrderBy(a => a));
+
+            Transactions.RemovePosted(TransactionType.Sales, "B", 1);
+            Assert.Equal(120m, Database.GetList<Transactions>().Single().Amount);
+        }
+
         [Fact]
         public void SalesReturnIsPostedOnceAndShownInThePartyLedger()
         {

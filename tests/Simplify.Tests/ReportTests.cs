@@ -174,6 +174,20 @@ namespace Simplify.Tests
             Assert.Contains("Basmati Rice</a></td><td>Kg</td><td>102</td><td>-</td><td>4</td><td>-</td><td>-</td><td>98</td>", page);
         }
 
+        /// <summary>
+        /// The product history opens from the link of the stock report and of the expiring report
+        /// for the batched bottle, as PrintPage passes the link's id.
+        /// </summary>
+        [Theory]
+        [InlineData(1)]
+        [InlineData(6)]
+        public void StockReportLinksOpenTheProductHistory(int type)
+        {
+            var link = System.Text.RegularExpressions.Regex.Match(new ClosingStockReport().Prepare(type, From, Upto), "#ProductHistoryReport\\?id=([^&]*)&[^>]*>Steel Bottle");
+            var page = new ClosingStockReport().Prepare(77, From, Upto, link.Groups[1].Value);
+            AssertShows(page, "Product History: Steel Bottle - B12|Meera Stores|1230.00", "");
+        }
+
         [Fact]
         public void LedgerRunsTheBalanceOverTheYear()
         {

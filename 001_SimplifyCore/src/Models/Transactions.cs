@@ -86,10 +86,10 @@ namespace Simplify.Core.Models
 
         private static void Post(TransactionType type, int id, string series, int invoiceNo, DateTime date, int debit, int credit, decimal amount, int userId, bool forEditing)
         {
-            // Pages find the entries of an invoice by its type and its number as ReferenceNo.
+            // Pages find the entries of an invoice by its type, series and its number as ReferenceNo.
             var reference = invoiceNo.ToString();
             if (forEditing)
-                RemovePosted(type, invoiceNo);
+                RemovePosted(type, series, invoiceNo);
 
             Database.Insert(new Transactions
             {
@@ -111,11 +111,11 @@ namespace Simplify.Core.Models
         }
 
         /// <summary>
-        /// Removes the ledger entries posted for an invoice of the given type and number.
+        /// Removes the ledger entries posted for an invoice of the given type, series and number.
         /// </summary>
-        public static void RemovePosted(TransactionType type, int invoiceNo)
+        public static void RemovePosted(TransactionType type, string series, int invoiceNo)
         {
-            foreach (var posted in Database.Select(new Transactions { Type = (int)type, ReferenceNo = invoiceNo.ToString() }).ToList())
+            foreach (var posted in Database.Select(new Transactions { Type = (int)type, Series = series, ReferenceNo = invoiceNo.ToString() }).ToList())
                 Database.Delete(new Transactions { Id = (int)posted["Id"] });
         }
 

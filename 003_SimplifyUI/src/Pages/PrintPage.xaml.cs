@@ -65,8 +65,11 @@ namespace Simplify.UI.Pages
                     case "GroupSummaryReport":
                         page = new PrintPage(new TrialBalanceReport().PrepareGSR(int.Parse(query["id"]), DateTime.Parse(query["from"]), DateTime.Parse(query["upto"])), "Group Summary Report");
                         break;
+                    case "DayBookReport":
+                        page = new PrintPage(new DayBookReport().Prepare(DateTime.Parse(query["from"]), DateTime.Parse(query["upto"])), "Day Book Report");
+                        break;
                     case "ProductHistoryReport":
-                        // 77 is the product history report, which takes the product name as its filter.
+                        // 77 is the product history report; the link carries the product's Id as its filter.
                         page = new PrintPage(new ClosingStockReport().Prepare(77, DateTime.Parse(query["from"]), DateTime.Parse(query["upto"]), query["id"]), "Product History Report");
                         break;
                     // Invoice links carry the invoice's Id, not its number.

@@ -73,7 +73,7 @@ namespace Simplify.UI.Pages
             foreach (Purchases x in items)
             {
                 // Only Id is set on the object passed to Delete.
-                Transactions.RemovePosted(Core.TransactionType.Purchases, x.InvoiceNo);
+                Transactions.RemovePosted(Core.TransactionType.Purchases, x.Series, x.InvoiceNo);
                 Database.Delete(new Purchases { Id = x.Id });
                 // Detail rows are deleted by PurchaseId after the header, so no lines remain for
                 // the removed purchase.

@@ -305,7 +305,7 @@ namespace Simplify.UI.Pages
             {
                 // Each sale's header row is removed first, then its SaleDetails rows. Both must
                 // go, or orphaned line items remain.
-                Transactions.RemovePosted(Core.TransactionType.Sales, item.InvoiceNo);
+                Transactions.RemovePosted(Core.TransactionType.Sales, item.Series, item.InvoiceNo);
                 Database.Delete(new Sales { Id = item.Id });
                 Database.Query("DELETE FROM SaleDetails WHERE SalesId=" + item.Id);
             }
