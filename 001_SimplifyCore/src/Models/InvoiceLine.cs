@@ -221,10 +221,9 @@ namespace Simplify.Core.Models
         {
             get
             {
-                Items OBJ = Product;
-                // The batch suffix is added only when BatchNo is non-empty. Example: "Syrup" with
-                // batch "B12" gives "Syrup - B12"; with no batch it gives "Syrup".
-                return OBJ.Name + (OBJ.BatchNo.Length > 0 ? " - " + OBJ.BatchNo : "");
+                // As the product shows it. Example: "Syrup" with batch "B12" gives "Syrup - B12";
+                // with no batch it gives "Syrup".
+                return Product.ProductWithBatchNo;
             }
         }
         public string BatchNo

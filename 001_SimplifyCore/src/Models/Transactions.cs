@@ -40,7 +40,7 @@ namespace Simplify.Core.Models
         /// <summary>
         /// Posts a stored sale to the ledgers: the party's ledger is debited and the "Sales"
         /// ledger credited with the invoice value. forEditing first removes the entries already
-        /// posted for that invoice number.
+        /// posted for that invoice's series and number.
         /// </summary>
         public static void PostSales(Sales invoice, bool forEditing)
         {
@@ -61,7 +61,7 @@ namespace Simplify.Core.Models
         /// <summary>
         /// Posts a stored sales return to the ledgers, the reverse of a sale: the "Sales" ledger
         /// is debited and the party's ledger credited with the invoice value. forEditing first
-        /// removes the entries already posted for that invoice number.
+        /// removes the entries already posted for that invoice's series and number.
         /// </summary>
         public static void PostSalesReturn(SalesReturn invoice, bool forEditing)
         {
