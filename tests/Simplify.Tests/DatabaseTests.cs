@@ -39,9 +39,19 @@ namespace Simplify.Tests
         [Fact]
         public void SelectFiltersOnSetValuesOnly()
         {
-            Database.BulkInsert(new[] { "A", "B", "A" }.Select(n => new Items { Name = n, Category = "x", Status = 1 }).ToList());
+            Database.BulkInsert(new[] { "A", "B", "A" }.Select(n => new Items { Name = n, Category = "x", Status = 1, Expiry = new DateTime(2027, 1, 31) }).ToList());
             Assert.Equal(2, Database.Select(new Items { Name = "A" }).Count());
             Assert.Equal(3, Database.Select(new Items()).Count());
+
+            // The Id joins the other values with AND, whatever the order of the properties.
+            int line = Database.Insert(new SaleDetails { SalesId = 7, Description = "", SerialNo = "" }, true);
+            Assert.Single(Database.Select(new SaleDetails { SalesId = 7, Id = line }));
+
+            // An unset date stays out of the filter under any culture.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+            try { Assert.Equal(2, Database.Select(new Items { Name = "A" }).Count()); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         }
 
         [Fact]
@@ -106,9 +116,12 @@ namespace Simplify.Tests
             int customer = Database.Insert(new Accounts { Name = "Ravi", LedgerId = 3 }, true);
             Database.NonQuery("UPDATE Accounts SET LedgerId=9 WHERE Id=" + customer);
             Database.Insert(new Transactions { Type = 7, Debit = customer, Credit = 3, Amount = 50m, TransactionDate = DateTime.Today, ValueDate = DateTime.Today });
+            // A debit that names no account is kept, and the entries after it still move.
+            Database.Insert(new Transactions { Type = 7, Debit = 99, Credit = 3, Amount = 20m, TransactionDate = DateTime.Today, ValueDate = DateTime.Today });
+            Database.Insert(new Transactions { Type = 7, Debit = customer, Credit = 3, Amount = 30m, TransactionDate = DateTime.Today, ValueDate = DateTime.Today });
 
             Assert.True(UpdateDatabase.UpdateResources());
-            Assert.Equal(9, (int)Database.Query("SELECT Debit FROM Transactions").Single()[0]);
+            Assert.Equal(new[] { 9, 99, 9 }, Database.Query("SELECT Debit FROM Transactions ORDER BY Id").Select(r => (int)r[0]));
             Assert.False(UpdateDatabase.UpdateResources());
             Assert.Single(Database.Query("SELECT * FROM Versions"));
         }

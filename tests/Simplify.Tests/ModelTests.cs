@@ -36,6 +36,36 @@ namespace Simplify.Tests
             sale.InterstateSale = 0;
             Assert.Equal(11.10m, sale.TotalSGST);
             Assert.Equal(0m, sale.TotalIGST);
+
+            // A binding writing the same value back leaves every kind of invoice's taxes alone.
+            sale.InterstateSale = 0;
+            Assert.Equal(11.10m, sale.TotalCGST);
+            foreach (dynamic invoice in new object[] { new Purchases(), new SalesReturn(), new PurchasesReturn() })
+            {
+                var line = (InvoiceLine)Activator.CreateInstance(invoice.Item.GetType().GetGenericArguments()[0]);
+                line.Quantity = 1; line.Rate = 100m; line.CGST = 9; line.SGST = 9;
+                invoice.Item.Add((dynamic)line);
+                invoice.InterstateSale = 0;
+                Assert.Equal(9m, (decimal)invoice.TotalCGST);
+            }
+        }
+
+        [Fact]
+        public void TotalsFollowTheLinesOfANewlyAssignedCollection()
+        {
+            var names = new System.Collections.Generic.List<string>();
+            var sale = new Sales();
+            var purchase = new Purchases();
+            sale.PropertyChanged += (s, e) => names.Add("sale " + e.PropertyName);
+            purchase.PropertyChanged += (s, e) => names.Add("purchase " + e.PropertyName);
+            sale.Item = new System.Collections.ObjectModel.ObservableCollection<SaleDetails>();
+            purchase.Item = new System.Collections.ObjectModel.ObservableCollection<PurchaseDetails>();
+            names.Clear();
+
+            sale.Item.Add(new SaleDetails { Quantity = 1, Rate = 10m });
+            purchase.Item.Add(new PurchaseDetails { Quantity = 1, Rate = 10m });
+            Assert.Contains("sale GrandTotal", names);
+            Assert.Contains("purchase GrandTotal", names);
         }
 
         [Fact]
@@ -49,6 +79,8 @@ namespace Simplify.Tests
             Assert.Equal("Steel Bottle", new SaleDetails { ItemsId = id }.GoodService);
             Assert.Equal("B12", new SaleReturnDetails { ItemsId = id }.BatchNo);
             Assert.Equal(new DateTime(2027, 1, 31), new PurchaseReturnDetails { ItemsId = id }.Expiry);
+            // A line with no product chosen yet, or whose product was deleted, shows no name.
+            Assert.Null(new SaleReturnDetails().GoodService);
         }
 
         [Fact]

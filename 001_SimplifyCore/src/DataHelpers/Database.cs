@@ -50,8 +50,9 @@ namespace Simplify.Core.DataHelpers
 
         #region Database connection
         /// <summary>
-        /// store general database connection
+        /// store general database connection, one for each thread
         /// </summary>
+        [ThreadStatic]
         private static SqlCeConnection Inst;
         /// <summary>
         /// connection method based on database type
@@ -59,8 +60,8 @@ namespace Simplify.Core.DataHelpers
         /// <returns></returns>
         private static SqlCeConnection Connection()
         {
-            // Each call replaces the shared field, and Command binds to that field, so Connection
-            // must be called before Command in each method.
+            // Each call replaces the calling thread's field, and Command binds to that field, so
+            // Connection must be called before Command in each method.
             Inst = new SqlCeConnection(DbConnectionString);
             return Inst;
         }
@@ -406,9 +407,9 @@ namespace Simplify.Core.DataHelpers
                     continue;
                 // where clause for Id
                 else if (property.Name.ToLower() == "id" && (int)val != 0)
-                    whereClause += property.Name + "=@" + property.Name;
-                // where clause for value(s) other than Id
-                else if (val != null && val.ToString() != "0" && val.ToString() != "01-01-0001 00:00:00")
+                    whereClause += (whereClause != "" ? " AND " : "") + property.Name + "=@" + property.Name;
+                // where clause for value(s) other than Id; false and an unset date are left out
+                else if (val != null && val.ToString() != "0" && !Equals(val, false) && !Equals(val, DateTime.MinValue))
                 {
                     if (whereClause != "")
                         whereClause += " AND ";

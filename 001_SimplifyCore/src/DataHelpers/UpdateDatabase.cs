@@ -114,9 +114,9 @@ namespace Simplify.Core.DataHelpers
                     {
                         int id = int.Parse(row[0].ToString());
                         int oldLedgerId = int.Parse(row[1].ToString());
-                        // First throws if a transaction points at an Id missing from Accounts,
-                        // which stops the move before version 1 is recorded.
-                        int newLedgerId = (int)accounts.First(a => int.Parse(a[0].ToString()) == oldLedgerId)[1];
+                        // An Id missing from Accounts is kept as it is, so the move always runs to
+                        // the end and version 1 is recorded.
+                        int newLedgerId = accounts.Where(a => int.Parse(a[0].ToString()) == oldLedgerId).Select(a => (int)a[1]).DefaultIfEmpty(oldLedgerId).First();
 
                         Database.NonQuery("UPDATE Transactions SET Debit=" + newLedgerId + " WHERE Id=" + id);
                     }
@@ -131,7 +131,7 @@ namespace Simplify.Core.DataHelpers
                     {
                         int id = int.Parse(row[0].ToString());
                         int oldLedgerId = int.Parse(row[1].ToString());
-                        int newLedgerId = (int)accounts.First(a => int.Parse(a[0].ToString()) == oldLedgerId)[1];
+                        int newLedgerId = accounts.Where(a => int.Parse(a[0].ToString()) == oldLedgerId).Select(a => (int)a[1]).DefaultIfEmpty(oldLedgerId).First();
 
                         Database.NonQuery("UPDATE Transactions SET Credit=" + newLedgerId + " WHERE Id=" + id);
                     }

@@ -213,8 +213,8 @@ namespace Simplify.Core.Models
         {
             get
             {
-                // Finds the first stock entry whose Id equals ItemsId.
-                return Product.Name;
+                // Finds the first stock entry whose Id equals ItemsId; null when there is none.
+                return Product?.Name;
             }
         }
         public string ProductWithBatchNo
@@ -223,21 +223,21 @@ namespace Simplify.Core.Models
             {
                 // As the product shows it. Example: "Syrup" with batch "B12" gives "Syrup - B12";
                 // with no batch it gives "Syrup".
-                return Product.ProductWithBatchNo;
+                return Product?.ProductWithBatchNo;
             }
         }
         public string BatchNo
         {
             get
             {
-                return Product.BatchNo;
+                return Product?.BatchNo;
             }
         }
         public DateTime Expiry
         {
             get
             {
-                return Convert.ToDateTime(Product.Expiry);
+                return Convert.ToDateTime(Product?.Expiry);
             }
         }
         public decimal SubTotal

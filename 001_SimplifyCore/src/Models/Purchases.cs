@@ -94,13 +94,12 @@ namespace Simplify.Core.Models {
         public int InterstateSale {
             get { return this._InterstateSale; }
             set {
-                if (value != this._InterstateSale) {
-                    this._InterstateSale = value;
-                    this.NotifyPropertyChanged("InterstateSale");
-                }
-                // The loop runs on every assignment, including one that leaves the value
-                // unchanged. With an empty Item, as in GetData, it does nothing, so loading a
-                // record never rewrites item taxes.
+                if (value == this._InterstateSale)
+                    return;
+                this._InterstateSale = value;
+                this.NotifyPropertyChanged("InterstateSale");
+                // The loop runs only when the value changes. With an empty Item, as in GetData,
+                // it does nothing, so loading a record never rewrites item taxes.
                 foreach (var item in this.Item) {
                     // The old rates are read first because IGST is rebuilt from the previous CGST
                     // and SGST after those two have already been overwritten.
@@ -406,9 +405,12 @@ namespace Simplify.Core.Models {
                 if (object.Equals(this._Item, value))
                     return;
                 this._Item = value;
-                // The CollectionChanged handler set in the constructor is attached only to the
-                // first collection. A collection assigned here raises these names once, at
-                // assignment.
+                // The assigned collection gets the same CollectionChanged handler as the one made
+                // in the constructor, and these names are raised once, at assignment.
+                this._Item.CollectionChanged += (s, e) => {
+                    foreach (var property in this.GetType().GetProperties().Where(a => a.PropertyType.IsPublic && !a.CanWrite))
+                        this.NotifyPropertyChanged(property.Name);
+                };
                 this.NotifyPropertyChanged("TotalItems");
                 this.NotifyPropertyChanged("TotalQuantity");
                 this.NotifyPropertyChanged("TotalDiscount");

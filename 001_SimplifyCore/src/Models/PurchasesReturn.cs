@@ -124,13 +124,11 @@ namespace Simplify.Core.Models
             get => _InterstateSale;
             set
             {
-                // The notification is skipped when the value is unchanged, but the tax remapping
-                // below still runs on every assignment, including the initial set from GetData.
-                if (value != _InterstateSale)
-                {
-                    _InterstateSale = value;
-                    NotifyPropertyChanged("InterstateSale");
-                }
+                // An unchanged value neither notifies nor remaps the taxes below.
+                if (value == _InterstateSale)
+                    return;
+                _InterstateSale = value;
+                NotifyPropertyChanged("InterstateSale");
                 // Moves each line's tax between the intrastate pair and IGST. Example: IGST 18
                 // with the flag set to 0 gives CGST 9 and SGST 9 and IGST 0. CGST 9 plus SGST 9
                 // with the flag nonzero gives IGST 18 and zeros for the pair. Old values are read
@@ -141,9 +139,7 @@ namespace Simplify.Core.Models
                     decimal sgst = item.SGST;
                     decimal igst = item.IGST;
 
-                    // Any value other than 0 is treated as interstate. Setting the flag again in
-                    // the same direction rebuilds from the already-zeroed source, so in intrastate
-                    // mode it recomputes the pair from IGST, which is 0 by then.
+                    // Any value other than 0 is treated as interstate.
                     item.CGST = _InterstateSale == 0 ? igst / 2 : 0;
                     item.SGST = _InterstateSale == 0 ? igst / 2 : 0;
                     item.IGST = _InterstateSale == 0 ? 0 : cgst + sgst;

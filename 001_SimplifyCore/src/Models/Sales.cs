@@ -10,15 +10,28 @@ namespace Simplify.Core.Models
 
 	public class Sales : IBaseClass, INotifyPropertyChanged
 	{
+		private ObservableCollection<SaleDetails> _Item;
 		/// <summary>
-		/// The change handler is attached to the collection created in the constructor. Assigning a
-		/// new collection to this field leaves the totals without notifications.
+		/// The change handler is attached to each collection assigned here, the constructor's
+		/// included, so the totals follow the lines of whichever collection the sale holds.
 		/// </summary>
-		public ObservableCollection<SaleDetails> Item;
+		public ObservableCollection<SaleDetails> Item
+		{
+			get { return _Item; }
+			set
+			{
+				_Item = value;
+				_Item.CollectionChanged += (s, e) =>
+				{
+					foreach (var prop in GetType().GetProperties().Where(a => a.PropertyType.IsPublic && !a.CanWrite))
+						NotifyPropertyChanged(prop.Name);
+				};
+			}
+		}
 
 		public Sales()
 		{
-			Item = new ObservableCollection<SaleDetails>();
+			_Item = new ObservableCollection<SaleDetails>();
 
 			Item.CollectionChanged += (s, e) =>
 				{
@@ -182,14 +195,13 @@ namespace Simplify.Core.Models
 			}
 			set
 			{
-				if (value != _InterstateSale)
-				{
-					_InterstateSale = value;
-					NotifyPropertyChanged("InterstateSale");
-				}
+				if (value == _InterstateSale)
+					return;
+				_InterstateSale = value;
+				NotifyPropertyChanged("InterstateSale");
 
-				// The item taxes are re-split on every assignment, even when the value is
-				// unchanged, and each time it starts from the item's current CGST, SGST and IGST.
+				// The item taxes are re-split only when the value changes, each time starting from
+				// the item's current CGST, SGST and IGST.
 				foreach (var item in Item)
 				{
 					// All three amounts are read before any is written. Otherwise IGST would be

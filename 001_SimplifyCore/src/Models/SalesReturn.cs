@@ -93,11 +93,10 @@ namespace Simplify.Core.Models
 
 			set
 			{
-				if(value != _InterstateSale)
-				{
-					_InterstateSale = value;
-					NotifyPropertyChanged(nameof(InterstateSale));
-				}
+				if(value == _InterstateSale)
+					return;
+				_InterstateSale = value;
+				NotifyPropertyChanged(nameof(InterstateSale));
 				foreach (var data in Item)
 				{
 					decimal oldCGST = data.CGST, oldSGST = data.SGST, oldIGST = data.IGST;
