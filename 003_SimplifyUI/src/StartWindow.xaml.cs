@@ -200,9 +200,8 @@ namespace Simplify.UI
         private void DatePicker_PreviewKeyUpEvent(object sender, KeyEventArgs e)
         {
             DateTime dt = (sender as DatePicker).SelectedDate ?? DateTime.Now;
-            // Only the left Ctrl key counts; GetKeyStates compared to Down fails while the key is
-            // toggled.
-            if (Keyboard.GetKeyStates(Key.LeftCtrl) == KeyStates.Down)
+            // Only the left Ctrl key counts, whether or not its toggled state is set.
+            if (Keyboard.IsKeyDown(Key.LeftCtrl))
             {
                 e.Handled = true;
                 if (e.Key == Key.Up) (sender as DatePicker).SelectedDate = dt.AddMonths(1);

@@ -208,7 +208,7 @@ namespace Simplify.UI.Helpers
             }
 
             // Ledger 1 is tied to group 9 and ledger 2 to group 22.
-            if(title == "Update" && (item.Id == 1 && item.GroupId != 9) || (item.Id == 2 && item.GroupId != 22))
+            if(title == "Update" && ((item.Id == 1 && item.GroupId != 9) || (item.Id == 2 && item.GroupId != 22)))
             {
                 MsgBox.Warning("You can't regroup primary accounts.", title);
                 return false;

@@ -187,9 +187,9 @@ namespace Simplify.UI.Helpers
                 case "number":
                     //{Number}
                     int val = 0;
-                    int.TryParse(obj.Text, out val);
-                    // "N0" adds group separators, so the text is no longer plain digits after
-                    // formatting.
+                    // "N0" adds group separators, so the parse accepts them for a box validated
+                    // again.
+                    int.TryParse(obj.Text, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out val);
                     obj.Text = val.ToString("N0");
                     break;
 

@@ -91,6 +91,9 @@ namespace Simplify.UI.Pages
             // Combo values are enum positions starting at 0; this matches GroupType only while its
             // members run 0, 1, 2 in declared order.
             var i = 0;
+            // Loaded runs again when the page is navigated back to, so the lists are emptied first.
+            cboxGroupTypes.Items.Clear();
+            cboxParentNames.Items.Clear();
             foreach (var item in Enum.GetValues(typeof(GroupType)))
             {
                 cboxGroupTypes.Items.Add(new ComboItem { Text = item.ToString().Replace("_", " "), Value = i });

@@ -17,8 +17,8 @@ namespace Simplify.UI.Pages
         public AddLedgerPage()
         {
             InitializeComponent();
-            // The group list is filled on Loaded, so navigating back to this page appends the
-            // groups again to the same combo box.
+            // The group list is filled on Loaded, so it is emptied and filled again each time this
+            // page is navigated back to.
             Loaded += (s, e) =>
             {
                 InitSetting();
@@ -76,6 +76,7 @@ namespace Simplify.UI.Pages
         {
             var sql = "SELECT * FROM Groups ORDER BY Name";
             var retVal = Database.Query(sql);
+            cboxParentNames.Items.Clear();
             foreach (var rec in retVal)
             {
                 var model = Groups.GetData(rec);

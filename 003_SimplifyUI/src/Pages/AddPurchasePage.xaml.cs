@@ -131,8 +131,8 @@ namespace Simplify.UI.Pages
                 }
                 var items = purchase.Item.ToList();
                 int i = Database.BulkInsert(items, true);
-                // The form resets only when the bulk insert reports rows. Otherwise the entered
-                // data stays on screen.
+                // The form resets only when the bulk insert reports rows. Otherwise the user is
+                // told and the entered data stays on screen.
                 if (i > 0)
                 {
                     newPurchase.Id = id;
@@ -140,6 +140,8 @@ namespace Simplify.UI.Pages
                     MsgBox.Information("Purchase Invoice added successfully.", "Add");
                     ResetBindings();
                 }
+                else
+                    MsgBox.Error("The Goods or Services of this Invoice could not be saved. Please try again!", "Add");
             }
         }
 

@@ -122,6 +122,8 @@ namespace Simplify.UI.Pages
                     MsgBox.Information("Purchase Return Invoice added successfully.", "Add");
                     ResetBindings();
                 }
+                else
+                    MsgBox.Error("The Goods or Services of this Invoice could not be saved. Please try again!", "Add");
             }
         }
 

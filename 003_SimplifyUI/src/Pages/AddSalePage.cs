@@ -162,6 +162,8 @@ namespace Simplify.UI.Pages
                     // A new empty Sales replaces the saved one, so the next invoice starts clean.
                     ResetBindings();
                 }
+                else
+                    MsgBox.Error("The Goods or Services of this Invoice could not be saved. Please try again!", "Add");
             }
         }
 

@@ -110,7 +110,11 @@ namespace Simplify.UI.Pages
                     // away.
                     ResetBindings();
                 }
+                else
+                    Helpers.MsgBox.Error("The Goods or Services of this Invoice could not be saved. Please try again!", "Add");
             }
+            else
+                Helpers.MsgBox.Error("This Invoice could not be saved. Please try again!", "Add");
         }
 
         void ShowGoodServicePage(Core.Models.SaleReturnDetails item = null)

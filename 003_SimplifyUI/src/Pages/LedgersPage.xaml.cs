@@ -65,9 +65,8 @@ namespace Simplify.UI.Pages
             {
                 Ledgers led = Ledgers.GetData(dr);
                 SearchLedger item = SearchLedger.Convert(led);
-                // FirstOrDefault returns null when a ledger's GroupId has no matching group, and
-                // reading Name then throws.
-                item.GroupName = grps.Where(a => a.Id == item.GroupId).FirstOrDefault().Name;
+                // A ledger whose group was deleted gets an empty group name.
+                item.GroupName = grps.Where(a => a.Id == item.GroupId).FirstOrDefault()?.Name ?? "";
                 dataSource.Add(item);
             }
             lboxItems.ItemsSource = dataSource;

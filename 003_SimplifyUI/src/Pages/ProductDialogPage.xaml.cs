@@ -52,9 +52,9 @@ namespace Simplify.UI.Pages
                 if (e.Key == Key.D5 && (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift)))
                 {
                     e.Handled = true;
-                    decimal quantity = Convert.ToDecimal(tboxQuantity.Text);
-                    decimal rate = Convert.ToDecimal(tboxRate.Text);
-                    // TryParse leaves the percent at zero on bad input, so the amount becomes 0.
+                    // TryParse leaves a value at zero on empty or bad input, so the amount becomes 0.
+                    decimal.TryParse(tboxQuantity.Text, out decimal quantity);
+                    decimal.TryParse(tboxRate.Text, out decimal rate);
                     decimal.TryParse(tboxDiscount.Text.Trim().Replace("%", ""), out decimal discountPercent);
                     decimal discountRupees = (quantity * rate * discountPercent) / 100;
                     tboxDiscount.Text = discountRupees.ToString();
@@ -64,12 +64,14 @@ namespace Simplify.UI.Pages
             tboxQuantity.PreviewLostKeyboardFocus += (s, e) =>
             {
                 string inputQuantity = tboxQuantity.Text;
-                // Input like "10+2" keeps 10 as billed quantity and 2 as free quantity.
+                // Input like "10+2" keeps 10 as billed quantity and 2 as free quantity; an empty
+                // side, as in "10+", counts as 0.
                 if (inputQuantity.Contains("+"))
                 {
                     string[] splitQuantity = inputQuantity.Split('+');
-                    addingFreeQuantity = Convert.ToDecimal(splitQuantity[1]);
-                    tboxQuantity.Text = Convert.ToDecimal(splitQuantity[0]).ToString();
+                    decimal.TryParse(splitQuantity[1], out addingFreeQuantity);
+                    decimal.TryParse(splitQuantity[0], out decimal billedQuantity);
+                    tboxQuantity.Text = billedQuantity.ToString();
                     tblockFree.Text = addingFreeQuantity.ToString() + " Free quantity will be added this invoice.";
                     tblockFree.Visibility = Visibility.Visible;
                 }
@@ -87,6 +89,8 @@ namespace Simplify.UI.Pages
                 {
                     Items item = (Items)cboxGoodService.SelectedItem;
                     e.Handled = true;
+                    // With no product chosen there is no IGST to take out.
+                    if (item == null) return;
                     decimal.TryParse(tboxRate.Text, out decimal rate);
                     // Example: rate 118 with IGST 18 gives 118 * 100 / 118 = 100.00.
                     decimal ratewithoutgst = (rate * (100 / (100 + item.IGST)));

@@ -130,6 +130,11 @@ namespace Simplify.UI.Pages
 
             btnPrepare.Click += (s, e) =>
             {
+                if (dpDateFrom.SelectedDate == null || dpDateUpto.SelectedDate == null)
+                {
+                    MsgBox.Warning("Choose both the From and the Upto Date. Please check and try again!", "Invalid Date Range");
+                    return;
+                }
                 DateTime sDate = dpDateFrom.SelectedDate.Value;
                 DateTime eDate = dpDateUpto.SelectedDate.Value;
 

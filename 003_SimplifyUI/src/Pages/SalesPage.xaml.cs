@@ -59,7 +59,14 @@ namespace Simplify.UI.Pages
                     {
                         Sales item = (Sales)lboxItems.SelectedItem;
                         if (item == null) return;
-                        PrintSelectedInvoice(item);
+                        try
+                        {
+                            PrintSelectedInvoice(item);
+                        }
+                        catch (Exception ex)
+                        {
+                            MsgBox.Error("Source: " + ex.Source + "\nTarget Site: " + ex.TargetSite + "\nMessage: " + ex.Message, "Error while printing ...");
+                        }
                     }
                 }
             };

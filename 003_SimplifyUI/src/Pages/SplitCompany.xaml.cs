@@ -170,11 +170,12 @@ namespace Simplify.UI.Pages
             companies.Add(new Company() { Id = companies.Count() + 1, Fiscal = nextFiscalString, Name = profile.Name, Filename = Database.Filename });
             if (oldDBFolder != nextFiscalString)
             {
-                var c = companies.Find(a => a.Fiscal == oldDBFolder);
+                // The old year's entry, which still names the live file, is pointed at its copy.
+                var c = companies.Find(a => a.Fiscal == oldFiscalString);
                 if (c != null)
                 {
                     if (!c.Filename.Contains(oldDBFolder))
-                        c.Filename = System.IO.Path.Combine(oldDBFolder, c.Filename);
+                        c.Filename = System.IO.Path.Combine(oldDBFolder, file);
                 }
             }
             companies.ConvertToJson().WriteCompanies();

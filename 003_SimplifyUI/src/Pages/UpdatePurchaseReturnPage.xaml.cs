@@ -111,6 +111,8 @@ namespace Simplify.UI.Pages
                     Helpers.MsgBox.Information("Purchase Return Invoice updated successfully.", "Update");
                     NavigationService.GoBack();
                 }
+                else
+                    Helpers.MsgBox.Error("The Goods or Services of this Invoice could not be saved. Please try again!", "Update");
             }
         }
 

@@ -117,13 +117,15 @@ namespace Simplify.UI.Pages
                 foreach (var me in sale.Item)
                     me.SalesId = sale.Id;
                 // Success is reported and the page is left only when at least one line was
-                // inserted. Otherwise the user stays on the page.
+                // inserted. Otherwise the user is told and stays on the page to save again.
                 if (Database.BulkInsert(sale.Item.ToList(), true) > 0)
                 {
                     Transactions.PostSales(sales, true);
                     MsgBox.Information("Sale Invoice updated successfully.", "Update");
                     NavigationService.GoBack();
                 }
+                else
+                    MsgBox.Error("The Goods or Services of this Invoice could not be saved. Please try again!", "Update");
             }
         }
 

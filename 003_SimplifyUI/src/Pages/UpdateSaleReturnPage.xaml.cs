@@ -96,11 +96,13 @@ namespace Simplify.UI.Pages
                 if (Database.BulkInsert(purchase.Item.ToList(), true) > 0)
                 {
                     // Ledger entries are reposted only when the detail insert reports rows
-                    // written; otherwise the user stays on the page with no message.
+                    // written; otherwise the user is told and stays on the page.
                     Transactions.PostSalesReturn(a, true);
                     MsgBox.Information("Sale Return Invoice updated successfully.", "Update");
                     NavigationService.GoBack();
                 }
+                else
+                    MsgBox.Error("The Goods or Services of this Invoice could not be saved. Please try again!", "Update");
             }
         }
 

@@ -138,13 +138,15 @@ namespace Simplify.UI.Pages
                     item.PurchaseId = this.purchase.Id;
                 }
                 // The success message and navigation back happen only when at least one row is
-                // inserted; otherwise the page stays open.
+                // inserted; otherwise the user is told and the page stays open.
                 if (Database.BulkInsert(this.purchase.Item.ToList(), true) > 0)
                 {
                     Transactions.PostPurchases(updated, true);
                     MsgBox.Information("Purchase Invoice updated successfully.", "Update");
                     this.NavigationService.GoBack();
                 }
+                else
+                    MsgBox.Error("The Goods or Services of this Invoice could not be saved. Please try again!", "Update");
             }
         }
 
