@@ -195,7 +195,7 @@ namespace Simplify.Reports
                     // Groups 4 and 11 are listed without their ledger breakdown.
                     if (lvl2.Id != 4 && lvl2.Id != 11)
                     {
-                        foreach (var Lg in ledgerBalances.Where(a => a.GroupId == lvl2.Id).ToList().OrderBy(a => a.GroupName))
+                        foreach (var Lg in ledgerBalances.Where(a => a.GroupId == lvl2.Id).ToList().OrderBy(a => a.LedgerName))
                         {
                             decimal lgB = Lg.Balance;
                             string lgN = string.Format("<a href='#LedgerReport?id={0}&from={1}&upto={2}'>{3}</a>", Lg.Id, from, upto, Lg.LedgerName);

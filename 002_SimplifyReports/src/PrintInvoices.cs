@@ -260,7 +260,7 @@ namespace Simplify.Reports
                 {
                     item.CTaxRate = item.ITaxRate / 2;
                 }
-                else if (item.STaxRate == 0)
+                if (item.STaxRate == 0)
                 {
                     item.STaxRate = item.ITaxRate / 2;
                 }
@@ -507,7 +507,7 @@ namespace Simplify.Reports
                 {
                     item.CTaxRate = item.ITaxRate / 2;
                 }
-                else if (item.STaxRate == 0)
+                if (item.STaxRate == 0)
                 {
                     item.STaxRate = item.ITaxRate / 2;
                 }
@@ -736,7 +736,7 @@ namespace Simplify.Reports
                 {
                     item.CTaxRate = item.ITaxRate / 2;
                 }
-                else if (item.STaxRate == 0)
+                if (item.STaxRate == 0)
                 {
                     item.STaxRate = item.ITaxRate / 2;
                 }
