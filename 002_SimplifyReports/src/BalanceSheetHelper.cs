@@ -238,7 +238,8 @@ namespace Simplify.Reports
             }
 
             // A ledger named like "closing stock" wins; otherwise the value comes from the stock
-            // report for the same period.
+            // report for the same period. A ledger in one of the groups above is already counted
+            // in its group's row.
             var stkBalance1 = new LedgerBalance
             {
                 Id = -2,
@@ -250,7 +251,7 @@ namespace Simplify.Reports
                 OpeningBalance = 0
             };
 
-            if (stkBalance1.CreditAmount != 0)
+            if (stkBalance1.CreditAmount != 0 && (stkValue == 0 || !groups.Any(a => a.Id == stk.GroupId && !a.Name.ToLower().Contains("profit & loss"))))
             {
                 ldL.Add(new PrintList { Text = stkBalance1.LedgerName, Value = Math.Abs(stkBalance1.CreditAmount), SubText = "" });
                 TotalCB += Math.Abs(stkBalance1.CreditAmount);

@@ -695,8 +695,9 @@ namespace Simplify.Reports
 
             foreach (IDataRecord r in Database.Query(string.Format("SELECT ItemsId, SUM(Quantity) AS Total, AVG(Rate) AS Price FROM PurchaseDetails A RIGHT JOIN Purchases B ON B.Id=A.PurchaseId WHERE B.InvoiceDate>='{0}' AND B.InvoiceDate<='{1}' GROUP BY ItemsId", from.ToString("yyyy-MM-dd HH:mm:ss"), upto.ToString("yyyy-MM-dd HH:mm:ss"))))
             {
-                // Window purchases. These rows are read without the try block or a NULL check used
-                // for the earlier query.
+                // Window purchases. The NULL group from the RIGHT JOIN, a header without lines, is
+                // skipped.
+                if (r[0] == DBNull.Value) continue;
                 var item = l.Where(a => a.Id == (int)r[0]).FirstOrDefault();
 
                 if (item != null)

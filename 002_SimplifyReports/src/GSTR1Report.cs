@@ -68,10 +68,10 @@ namespace Simplify.Reports
                         else
                         {
                             b2b.TaxRate = (rate.CGST + rate.SGST);
-                            // The intra-state lines are matched on the CGST + SGST total, not on
+                            // The lines without IGST are matched on the CGST + SGST total, not on
                             // each part. So 9 + 9 and 6 + 12 would both count toward rate 18.
-                            b2b.TaxableValue = saleDetails.Where(a => (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
-                            b2b.CessAmount = saleDetails.Where(a => (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
+                            b2b.TaxableValue = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
+                            b2b.CessAmount = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
                         }
                         b2bEntries.Add(b2b);
                     }
@@ -121,9 +121,8 @@ namespace Simplify.Reports
         private void B2CLReport(DateTime from, DateTime upto)
         {
             // Bounds are inclusive on both ends. A DateTime upto at midnight leaves out later
-            // times on that day. Only interstate invoices strictly above 250000 are considered
-            // here.
-            foreach (Sales sale in Database.GetList<Sales>().Where(a => a.InvoiceDate >= from && a.InterstateSale == 1 && a.InvoiceDate <= upto && a.InvoiceValue > 250000))
+            // times on that day. Only invoices strictly above 250000 are considered here.
+            foreach (Sales sale in Database.GetList<Sales>().Where(a => a.InvoiceDate >= from && a.InvoiceDate <= upto && a.InvoiceValue > 250000))
             {
                 // An invoice lands here only if the buyer is unregistered and the goods ship
                 // outside the company's own state.
@@ -153,8 +152,8 @@ namespace Simplify.Reports
                         else
                         {
                             b2cl.TaxRate = (rate.CGST + rate.SGST);
-                            b2cl.TaxableValue = saleDetails.Where(a => (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
-                            b2cl.CessAmount = saleDetails.Where(a => (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
+                            b2cl.TaxableValue = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
+                            b2cl.CessAmount = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
                         }
                         b2clEntries.Add(b2cl);
                     }
@@ -192,9 +191,7 @@ namespace Simplify.Reports
             foreach (Sales sale in Database.GetList<Sales>().Where(a => a.InvoiceDate >= from && a.InvoiceDate <= upto))
             {
                 // This is the complement of the B2CL test within unregistered buyers. An
-                // unregistered sale goes here unless it is both out of state and above 250000. The
-                // B2CL test also requires the interstate flag, so an out-of-state sale above
-                // 250000 without that flag is counted in neither.
+                // unregistered sale goes here unless it is both out of state and above 250000.
                 if (sale.BilledTo.GSTin.Length != 15 && !(sale.ShippedTo.StateId != profile.StateId && sale.InvoiceValue > 250000))
                 {
                     var saleDetails = Database.GetList<SaleDetails>().Where(a => a.SalesId == sale.Id);
@@ -219,13 +216,18 @@ namespace Simplify.Reports
                         else
                         {
                             b2cs.TaxRate = (rate.CGST + rate.SGST);
-                            b2cs.TaxableValue = saleDetails.Where(a => (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
-                            b2cs.CessAmount = saleDetails.Where(a => (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
+                            b2cs.TaxableValue = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
+                            b2cs.CessAmount = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
                         }
                         b2csEntries.Add(b2cs);
                     }
                 }
             }
+            // Returns from unregistered buyers that are not against a B2CL invoice are netted
+            // into these rows line by line; only the others are CDNUR notes.
+            foreach (SalesReturn sale in Database.GetList<SalesReturn>().Where(a => a.InvoiceDate >= from && a.InvoiceDate <= upto && a.BilledTo.GSTin.Length != 15 && !IsB2CLReturn(a)))
+                foreach (SaleReturnDetails item in Database.GetList<SaleReturnDetails>().Where(a => a.SalesReturnId == sale.Id))
+                    b2csEntries.Add(new B2CS { Type = "OE", EComGSTin = "", PlaceOfSupply = states.First(a => a.Id == sale.BilledTo.StateId).Code, TaxRate = item.IGST != .00M ? item.IGST : (item.CGST + item.SGST), TaxableValue = -item.SubTotal, CessAmount = -item.CessAmount });
             if (b2csEntries.Count == 0)
                 return;
 
@@ -313,8 +315,8 @@ namespace Simplify.Reports
                         else
                         {
                             b2b.TaxRate = (rate.CGST + rate.SGST);
-                            b2b.TaxableValue = saleDetails.Where(a => (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
-                            b2b.CessAmount = saleDetails.Where(a => (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
+                            b2b.TaxableValue = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
+                            b2b.CessAmount = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
                         }
                         cdnrEntries.Add(b2b);
                     }
@@ -356,9 +358,9 @@ namespace Simplify.Reports
         {
             foreach (SalesReturn sale in Database.GetList<SalesReturn>().Where(a => a.InvoiceDate >= from && a.InvoiceDate <= upto))
             {
-                // All returns from unregistered buyers are reported as B2CL, whatever their value
-                // or state.
-                if (sale.BilledTo.GSTin.Length != 15)
+                // Only returns against a B2CL invoice are reported here, as B2CL; B2CS nets the
+                // others.
+                if (sale.BilledTo.GSTin.Length != 15 && IsB2CLReturn(sale))
                 {
                     var saleDetails = Database.GetList<SaleReturnDetails>().Where(a => a.SalesReturnId == sale.Id);
                     var saleBrokenUpGSTRate = saleDetails.GroupBy(a => a.IGST == .00M ? (a.CGST + a.SGST) : (a.IGST)).Distinct().Select(a => a.First()).OrderBy(a => a.IGST == .00M ? (a.CGST + a.SGST) : (a.IGST));
@@ -389,8 +391,8 @@ namespace Simplify.Reports
                         else
                         {
                             b2b.TaxRate = (rate.CGST + rate.SGST);
-                            b2b.TaxableValue = saleDetails.Where(a => (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
-                            b2b.CessAmount = saleDetails.Where(a => (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
+                            b2b.TaxableValue = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
+                            b2b.CessAmount = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
                         }
                         cdnurEntries.Add(b2b);
                     }
@@ -426,6 +428,15 @@ namespace Simplify.Reports
                 Directory.CreateDirectory(FilePath);
 
             File.WriteAllText(FilePath + @"\cdnur.csv", report);
+        }
+
+        /// <summary>
+        /// A return is against a B2CL invoice when its original invoice number names a sale that
+        /// B2CLReport takes: to an unregistered buyer, shipped out of state, above 250000.
+        /// </summary>
+        private static bool IsB2CLReturn(SalesReturn sale)
+        {
+            return Database.GetList<Sales>().Any(a => a.InvoiceNo.ToString() == sale.OriginalInvNo && a.BilledTo.GSTin.Length != 15 && a.ShippedTo.StateId != profile.StateId && a.InvoiceValue > 250000);
         }
 
         /// <summary>

@@ -147,9 +147,10 @@ namespace Simplify.Reports
                 {
                     counter2++;
                     string temp = string.Format("<a href='#LedgerReport?id={0}&from={1}&upto={2}'>{3}</a>", l.Id, from, upto, l.LedgerName);
-                    // Negative balances beyond the number of positive rows have no {{3-n}} marker,
-                    // so their names are dropped from the output, yet their amounts still add to
-                    // totalDebit.
+                    // Negative balances beyond the number of positive rows get a row of their own,
+                    // with the left-hand cells empty, to carry the {{3-n}} and {{4-n}} markers.
+                    if (counter2 > counter)
+                        finalRepeat += repeat.Replace("{{1}}", "").Replace("{{2}}", "").Replace("{{3}}", "{{3-" + counter2.ToString() + "}}").Replace("{{4}}", "{{4-" + counter2.ToString() + "}}");
                     finalRepeat = finalRepeat.Replace("{{3-" + counter2.ToString() + "}}", temp);
                     finalRepeat = finalRepeat.Replace("{{4-" + counter2.ToString() + "}}", Math.Abs(b).ToString("N2"));
                     totalDebit += Math.Abs(b);

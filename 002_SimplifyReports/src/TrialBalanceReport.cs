@@ -62,8 +62,8 @@ namespace Simplify.Reports
             {
                 os = opening.Balance;
             }
-            // obj is built here but is not read anywhere below; the rows that follow use os
-            // directly.
+            // A booked opening stock balance wins; otherwise the stock valuation at from is
+            // listed, as in the profit and loss statement.
             LedgerBalance obj = new LedgerBalance
             {
                 Id = -1,
@@ -74,10 +74,10 @@ namespace Simplify.Reports
                 GroupName = "Opening Stock",
                 OpeningBalance = 0
             };
+            os = obj.DebitAmount;
             int counter = 0;
             {
-                // Only a booked opening stock balance is listed; when os is zero no stock row
-                // appears, even if a stock valuation exists.
+                // No stock row appears when both the booked balance and the valuation are zero.
                 if (os != 0)
                 {
                     string temp = repeat;

@@ -15,7 +15,8 @@ namespace Simplify.Tests
     /// </summary>
     public class ReportTests
     {
-        // Ledgers 5-7 and accounts 1-3 follow the four seeded ledgers; items are 1 rice, 2 bottle, 3 jug.
+        // Ledgers 5-7 and accounts 1-3 follow the four seeded ledgers, then ledger 8 Capital; items
+        // are 1 rice, 2 bottle, 3 jug.
         const int RaviLedger = 5, Ravi = 1, Meera = 2, Kaveri = 3;
         static readonly DateTime From = new DateTime(2026, 4, 1), Upto = new DateTime(2027, 3, 31, 23, 59, 59);
 
@@ -30,6 +31,8 @@ namespace Simplify.Tests
             Database.Insert(new Ledgers { Name = "Ravi Traders", GroupId = 11, Status = 1 });
             Database.Insert(new Ledgers { Name = "Meera Stores", GroupId = 11, Status = 1 });
             Database.Insert(new Ledgers { Name = "Kaveri Suppliers", GroupId = 4, Status = 1 });
+            // The capital brought in is the opening stock below, a credit balance.
+            Database.Insert(new Ledgers { Name = "Capital", GroupId = 1, OpeningBalance = -950, Status = 1 });
             Database.BulkInsert(new[]
             {
                 new Accounts { LedgerId = 5, Name = "Ravi Traders", StateId = 27, GSTin = "29ABCDE1234F1Z5", Status = 1 },
@@ -153,12 +156,13 @@ namespace Simplify.Tests
         // The bottle (19 in stock) expires on 31-01-2027; rice has no expiry.
         [InlineData("Stock Report", 6, "", "Expiring / Expired Stock Report|Steel Bottle", "Basmati Rice")]
         [InlineData("Day Book", 1, "", "P-1|S-1|S-2|RPT-1|10,321.40", "")]
-        // Debits: cash 1385, purchases 7740, debtors 696.40; credits: sales 2081.40, creditors 7740.
-        [InlineData("Trial Balance", 1, "", "Cash-in-Hand|Sundry Debtors|Sundry Creditors|2,081.40|9,821.40", "Difference in balance")]
+        // Debits: opening stock 950, cash 1385, purchases 7740, debtors 696.40; credits: capital 950,
+        // sales 2081.40, creditors 7740.
+        [InlineData("Trial Balance", 1, "", "Opening Stock|Cash-in-Hand|Sundry Debtors|Sundry Creditors|2,081.40|10,771.40", "Difference in balance")]
         // Opening stock 950 + purchases 7740 against sales 2081.40 + closing stock 6930.
         [InlineData("Profit & Loss A/c.", 1, "", "Opening Stock|Closing Stock|Net Profit|321.40|9,011.40", "Net Loss")]
-        // Creditors 7740 against cash 1385, debtors 696.40 and closing stock 6930.
-        [InlineData("Balance Sheet", 1, "", "Sundry Creditors|Sundry Debtors|Closing Stock|Net Profit|1,271.40|9,011.40", "Net Loss")]
+        // Capital 950 and creditors 7740 against cash 1385, debtors 696.40 and closing stock 6930.
+        [InlineData("Balance Sheet", 1, "", "Capital Account|Sundry Creditors|Sundry Debtors|Closing Stock|Net Profit|321.40|9,011.40", "Net Loss")]
         public void DialogReportsShowTheData(string title, int type, string filter, string shown, string hidden)
         {
             AssertShows(title.PrepareReports(type, From, Upto, filter), shown, hidden);
@@ -172,6 +176,13 @@ namespace Simplify.Tests
             Save(new Sales { InvoiceNo = 3, InvoiceDate = on, BillId = Ravi, ShippedId = Ravi, Status = 1 }, "SalesId", Line<SaleDetails>(1, 4, 60, 5));
             var page = new ClosingStockReport().Prepare(2, on, Upto, "");
             Assert.Contains("Basmati Rice</a></td><td>Kg</td><td>102</td><td>-</td><td>4</td><td>-</td><td>-</td><td>98</td>", page);
+        }
+
+        [Fact]
+        public void BestToBadPassesOverAPurchaseWithoutLines()
+        {
+            Database.Insert(new Purchases { InvoiceNo = 2, InvoiceDate = On(4, 21), SupplierInvNo = "K-78", SupplierInvDate = On(4, 21), BillId = Kaveri, Status = 1 });
+            AssertShows(new ClosingStockReport().Prepare(2, From, Upto), "Best-to-Bad Stock Report|Basmati Rice", "");
         }
 
         /// <summary>
@@ -208,6 +219,19 @@ namespace Simplify.Tests
         }
 
         [Fact]
+        public void FinalAccountsShowEachBalanceOnce()
+        {
+            // Commission is a third credit in the statement, beside two debits: 421.40 profit.
+            Database.Insert(new Ledgers { Name = "Commission Received", GroupId = 18, Status = 1 });
+            Database.Insert(Voucher(1, 2, On(4, 22), 1, 9, 100m, ""));
+            AssertShows(new ProfitLossReport().Prepare(From, Upto), "Commission Received|Sales</a>|Closing Stock|Net Profit|421.40|9,111.40", "");
+
+            // A closing stock ledger under Stock-in-Hand is counted in that group's row alone.
+            Database.Insert(new Ledgers { Name = "Closing Stock", GroupId = 12, OpeningBalance = 6930, Status = 1 });
+            AssertShows(new BalanceSheetReport().Prepare(From, Upto), "Stock-in-Hand|Net Profit|421.40|9,111.40", "16,041.40");
+        }
+
+        [Fact]
         public void GroupSummaryListsTheLedgersOfAGroup()
         {
             var page = new TrialBalanceReport().PrepareGSR(11, From, Upto);
@@ -217,36 +241,52 @@ namespace Simplify.Tests
         [Fact]
         public void Gstr1SortsSuppliesAndNotesIntoItsSections()
         {
-            // A large interstate sale to the unregistered buyer (300000 + IGST) and one bottle back.
+            // A large interstate sale to the unregistered buyer (300000 + IGST and 1000 untaxed),
+            // a large one to him not marked interstate (300000 + CGST and SGST), and one bottle
+            // back from sale 2 and one from sale 3.
             Save(new Sales { InvoiceNo = 3, InvoiceDate = On(4, 25), InterstateSale = 1, BillId = Meera, ShippedId = Meera, Status = 1 },
-                "SalesId", Line<SaleDetails>(2, 1000, 300, 18, 0, true));
+                "SalesId", Line<SaleDetails>(2, 1000, 300, 18, 0, true), Line<SaleDetails>(3, 10, 100, 0, 0, true));
+            Save(new Sales { InvoiceNo = 4, InvoiceDate = On(4, 25), BillId = Meera, ShippedId = Meera, Status = 1 },
+                "SalesId", Line<SaleDetails>(2, 1000, 300, 18));
             Save(new SalesReturn { InvoiceNo = 2, InvoiceDate = On(4, 26), InterstateSale = 1, OriginalInvNo = "2", OriginalInvDate = On(4, 12), BillId = Meera, Status = 1 },
                 "SalesReturnId", Line<SaleReturnDetails>(2, 1, 250, 18, 0, true));
+            Save(new SalesReturn { InvoiceNo = 3, InvoiceDate = On(4, 27), InterstateSale = 1, OriginalInvNo = "3", OriginalInvDate = On(4, 25), BillId = Meera, Status = 1 },
+                "SalesReturnId", Line<SaleReturnDetails>(2, 1, 300, 18, 0, true));
             var folder = Path.Combine(Path.GetTempPath(), "simplify-gst-" + Guid.NewGuid().ToString("N"));
             var desktop = Environment.GetEnvironmentVariable("XDG_DESKTOP_DIR");
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.Combine(folder, "Desktop"));
             try
             {
                 var page = "GSTR-1".PrepareReports(1, From, new DateTime(2026, 4, 30, 23, 59, 59));
-                // Sale 1 to the registered buyer splits by rate, sale 2 is small to Tamil Nadu (33),
-                // sale 3 is large; returns are notes for registered and unregistered buyers.
-                AssertShows(page, "B2B Invoices|<td>29ABCDE1234F1Z5</td><td>1</td>|<td>600.00</td>|<td>480.00</td>|B2CS Invoices|<td>OE</td><td>33</td><td>18.00</td><td>750.00</td>"
-                    + "|B2CL Invoices|<td>354000.00</td><td>33</td><td>18.00</td><td>300000.00</td>|CDNR Details|<td>126.00</td>|CDNUR Details|<td>B2CL</td><td>2</td>", "");
+                // Sale 1 to the registered buyer splits by rate, sale 2 is small to Tamil Nadu (33)
+                // less its return, sales 3 and 4 are large; returns are notes for the registered
+                // buyer and for the unregistered one against a large sale.
+                AssertShows(page, "B2B Invoices|<td>29ABCDE1234F1Z5</td><td>1</td>|<td>600.00</td>|<td>480.00</td>|B2CS Invoices|<td>OE</td><td>33</td><td>18.00</td><td>500.00</td>"
+                    + "|B2CL Invoices|<td>355000.00</td><td>33</td><td>0.00</td><td>1000.00</td>|<td>355000.00</td><td>33</td><td>18.00</td><td>300000.00</td>"
+                    + "|<td>4</td><td>25-Apr-2026</td><td>354000.00</td><td>33</td><td>18.00</td><td>300000.00</td>|CDNR Details|<td>126.00</td>|CDNUR Details|<td>B2CL</td><td>3</td>", "<td>B2CL</td><td>2</td>");
 
                 // The files go to "GST Files" on the desktop, named with Windows separators.
                 string Csv(string name) => File.ReadAllText(Path.Combine(folder, "Desktop") + @"\GST Files\" + name + ".csv");
                 Assert.StartsWith("GSTIN/UIN of Recipient,", Csv("b2b"));
                 Assert.Contains("\n29ABCDE1234F1Z5,1,10-Apr-2026,1196.40,29,N,Regular,,5.00,600.00,0.00", Csv("b2b"));
-                Assert.Contains("\n3,25-Apr-2026,354000.00,33,,18.00,300000.00,0.00", Csv("b2cl"));
-                Assert.Contains("\nOE,33,18.00,750.00,0.00,", Csv("b2cs"));
+                Assert.Contains("\n3,25-Apr-2026,355000.00,33,,0.00,1000.00,0.00", Csv("b2cl"));
+                Assert.Contains("\n4,25-Apr-2026,354000.00,33,,18.00,300000.00,0.00", Csv("b2cl"));
+                Assert.Contains("\nOE,33,18.00,500.00,0.00,", Csv("b2cs"));
                 Assert.Contains("\n29ABCDE1234F1Z5,1,10-Apr-2026,1,15-Apr-2026,C,01,29,126.00,5.00,120.00,0.00,N", Csv("cdnr"));
-                Assert.Contains("\nB2CL,2,26-Apr-2026,C,2,12-Apr-2026,01,33,295.00,18.00,250.00,0.00,N", Csv("cdnur"));
+                Assert.Contains("\nB2CL,3,27-Apr-2026,C,3,25-Apr-2026,01,33,354.00,18.00,300.00,0.00,N", Csv("cdnur"));
             }
             finally
             {
                 Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", desktop);
                 if (Directory.Exists(folder)) Directory.Delete(folder, true);
             }
+        }
+
+        [Fact]
+        public void AmountInWordsRoundsToPaise()
+        {
+            // 2.5 x 10.25 unrounded.
+            Assert.Equal("Twenty Five and Sixty Two paise", ReportHelpers.RupeesInwords(25.625m));
         }
 
         /// <summary>

@@ -14,12 +14,13 @@ namespace Simplify
         }
 
         /// <summary>
-        /// Splits on the decimal point of the default ToString, so 1234.5 gives rs 1234 and ps 50;
-        /// amounts beyond int range throw in Convert.ToInt32.
+        /// Rounds to paise, then splits on the decimal point of the default ToString, so 1234.5
+        /// gives rs 1234 and ps 50; amounts beyond int range throw in Convert.ToInt32.
         /// </summary>
         public static string RupeesInwords(decimal money)
         {
             string price = "";
+            money = Math.Round(money, 2);
             if (money.ToString().Contains("."))
             {
                 int rs = Convert.ToInt32(money.ToString().Substring(0, money.ToString().IndexOf(".")));
