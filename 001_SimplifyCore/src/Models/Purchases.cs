@@ -405,12 +405,15 @@ namespace Simplify.Core.Models {
                 if (object.Equals(this._Item, value))
                     return;
                 this._Item = value;
-                // The assigned collection gets the same CollectionChanged handler as the one made
-                // in the constructor, and these names are raised once, at assignment.
+                // Adding, removing or replacing items raises every public read-only property, which
+                // covers all computed totals and BilledTo. Editing a field of an item already in the
+                // list does not raise CollectionChanged, so it refreshes nothing here.
                 this._Item.CollectionChanged += (s, e) => {
-                    foreach (var property in this.GetType().GetProperties().Where(a => a.PropertyType.IsPublic && !a.CanWrite))
+                    foreach (var property in this.GetType().GetProperties().Where(a => a.PropertyType.IsPublic && !a.CanWrite)) {
                         this.NotifyPropertyChanged(property.Name);
+                    }
                 };
+                // These names are raised once, at assignment.
                 this.NotifyPropertyChanged("TotalItems");
                 this.NotifyPropertyChanged("TotalQuantity");
                 this.NotifyPropertyChanged("TotalDiscount");
@@ -427,17 +430,8 @@ namespace Simplify.Core.Models {
         }
 
         public Purchases() {
-            // The field is set directly so the Item setter's notifications do not fire during
-            // construction.
-            this._Item = new ObservableCollection<PurchaseDetails>();
-            // Adding, removing or replacing items raises every public read-only property, which
-            // covers all computed totals and BilledTo. Editing a field of an item already in the
-            // list does not raise CollectionChanged, so it refreshes nothing here.
-            this.Item.CollectionChanged += (s, e) => {
-                foreach (var property in this.GetType().GetProperties().Where(a => a.PropertyType.IsPublic && !a.CanWrite)) {
-                    this.NotifyPropertyChanged(property.Name);
-                }
-            };
+            // Set through Item so its change handler is attached; nothing listens yet.
+            this.Item = new ObservableCollection<PurchaseDetails>();
         }
         /// <summary>
         /// Runs a query on every read, including each refresh raised by an item change. If no

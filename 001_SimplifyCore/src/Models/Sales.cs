@@ -23,18 +23,6 @@ namespace Simplify.Core.Models
 				_Item = value;
 				_Item.CollectionChanged += (s, e) =>
 				{
-					foreach (var prop in GetType().GetProperties().Where(a => a.PropertyType.IsPublic && !a.CanWrite))
-						NotifyPropertyChanged(prop.Name);
-				};
-			}
-		}
-
-		public Sales()
-		{
-			_Item = new ObservableCollection<SaleDetails>();
-
-			Item.CollectionChanged += (s, e) =>
-				{
 					// This raises an event for every public read-only property, so each computed
 					// total is refreshed when items are added, removed or replaced. Edits to
 					// fields inside an existing item do not trigger it. BilledTo and ShippedTo
@@ -44,6 +32,12 @@ namespace Simplify.Core.Models
 						NotifyPropertyChanged(prop.Name);
 					}
 				};
+			}
+		}
+
+		public Sales()
+		{
+			Item = new ObservableCollection<SaleDetails>();
 		}
 
 		public Accounts BilledTo
