@@ -29,7 +29,7 @@ namespace Simplify.Core.DataHelpers
                             // is deleted all the same.
                             Database.NonQuery(item);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                     }
@@ -71,7 +71,7 @@ namespace Simplify.Core.DataHelpers
                         {
                             Database.NonQuery(item);
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                         }
                     }
@@ -98,19 +98,19 @@ namespace Simplify.Core.DataHelpers
                 var accounts = Database.Query("SELECT Id, LedgerId FROM Accounts");
                 var ledgers = Database.GetList<Models.Ledgers>();
 
-                var leaseSales = ledgers.Where(a => a.Name == "Sales").FirstOrDefault();
-                var leasePurchases = ledgers.Where(a => a.Name == "Purchases").FirstOrDefault();
+                var salesLedger = ledgers.Where(a => a.Name == "Sales").FirstOrDefault();
+                var purchasesLedger = ledgers.Where(a => a.Name == "Purchases").FirstOrDefault();
 
-                int leaseSaleIdOld = 0;
-                int leasePurchasesIdOld = 0;
+                int salesLedgerId = 0;
+                int purchasesLedgerId = 0;
 
-                if (leaseSales != null)
+                if (salesLedger != null)
                 {
-                    leaseSaleIdOld = leaseSales.Id;
+                    salesLedgerId = salesLedger.Id;
                     // Type 7 is Sales: the debit side holds an account Id and is replaced by that
                     // account's LedgerId.
-                    var leaseSalesTransactions = Database.Query("SELECT Id, Debit FROM Transactions WHERE Type=7 AND Credit=" + leaseSaleIdOld);
-                    foreach (var row in leaseSalesTransactions)
+                    var salesTransactions = Database.Query("SELECT Id, Debit FROM Transactions WHERE Type=7 AND Credit=" + salesLedgerId);
+                    foreach (var row in salesTransactions)
                     {
                         int id = int.Parse(row[0].ToString());
                         int oldLedgerId = int.Parse(row[1].ToString());
@@ -122,12 +122,12 @@ namespace Simplify.Core.DataHelpers
                     }
                 }
 
-                if (leasePurchases != null)
+                if (purchasesLedger != null)
                 {
-                    leasePurchasesIdOld = leasePurchases.Id;
+                    purchasesLedgerId = purchasesLedger.Id;
                     // Type 5 is Purchases: the same move applied to the credit side.
-                    var leasePurchasesTransactions = Database.Query("SELECT Id, Credit FROM Transactions WHERE Type=5 AND Debit=" + leasePurchasesIdOld);
-                    foreach (var row in leasePurchasesTransactions)
+                    var purchasesTransactions = Database.Query("SELECT Id, Credit FROM Transactions WHERE Type=5 AND Debit=" + purchasesLedgerId);
+                    foreach (var row in purchasesTransactions)
                     {
                         int id = int.Parse(row[0].ToString());
                         int oldLedgerId = int.Parse(row[1].ToString());

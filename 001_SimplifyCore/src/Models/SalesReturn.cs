@@ -561,13 +561,13 @@ namespace Simplify.Core.Models
 		{
 			get
 			{
-				var cboad = accounts.Where(a => a.Id == BillId).FirstOrDefault();
-				if(cboad == null)
+				var account = accounts.Where(a => a.Id == BillId).FirstOrDefault();
+				if(account == null)
 				{
 					accounts = new ObservableCollection < Accounts>(Database.GetList<Accounts>());
 					return accounts.Where(a => a.Id == BillId).FirstOrDefault();
 				}
-				return cboad;
+				return account;
 			}
 		}
 		
