@@ -77,7 +77,7 @@ namespace Simplify.Core.DataHelpers
         }
         #endregion
 
-        #region CURD operations
+        #region CRUD operations
         /// <summary>
         /// insert record into table as per properties of object passed
         /// </summary>
@@ -144,9 +144,7 @@ namespace Simplify.Core.DataHelpers
                         {
                             // Runs on the same open connection right after the insert, so it
                             // returns the identity produced by that insert.
-                            string getIdentText = "SELECT @@IDENTITY";
-
-                            command.CommandText = getIdentText;
+                            command.CommandText = "SELECT @@IDENTITY";
                             return int.Parse(command.ExecuteScalar().ToString());
                         }
                         else
@@ -365,8 +363,7 @@ namespace Simplify.Core.DataHelpers
                         if (reseedTable)
                         {
                             // Restarts the identity at 1 so the next insert gets Id 1.
-                            string q = string.Format("ALTER TABLE [{0}] ALTER COLUMN Id IDENTITY (1,1);", type.Name);
-                            command.CommandText = q;
+                            command.CommandText = string.Format("ALTER TABLE [{0}] ALTER COLUMN Id IDENTITY (1,1);", type.Name);
                             command.ExecuteNonQuery();
                         }
                         return true;

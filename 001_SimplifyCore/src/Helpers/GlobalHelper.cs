@@ -81,7 +81,7 @@ namespace Simplify.Core.Helpers
             {
                 for (int i = 0; i < discountRate.Length; i++)
                 {
-                    System.Decimal.TryParse(discountRate[i], out decimal discount);
+                    decimal.TryParse(discountRate[i], out decimal discount);
                     decimal disAmt = rate * (discount / 100);
                     finalDiscount += disAmt;
                     rate -= disAmt;

@@ -293,7 +293,7 @@ namespace Simplify.Core.Models
 		/// </summary>
 		public static Accounts GetData(IDataRecord record)
 		{
-			var result = new Accounts
+			return new Accounts
 			{
 				Id = (int)record["Id"],
 				LedgerId = (int)record["LedgerId"],
@@ -318,8 +318,6 @@ namespace Simplify.Core.Models
 				CreditAmount = (decimal)record["CreditAmount"],
 				Status = (int)record["Status"]
 			};
-
-			return result;
 		}
 
 		/// <summary>
@@ -328,11 +326,11 @@ namespace Simplify.Core.Models
 		/// </summary>
 		public static List<Accounts> GetList()
 		{
-			var ledgers = new List<Accounts>();
+			var accounts = new List<Accounts>();
 			foreach (var record in Database.Select(new Accounts())) {
-				ledgers.Add(GetData(record));
+				accounts.Add(GetData(record));
 			}
-			return ledgers;
+			return accounts;
 		}
 
 		public virtual void NotifyPropertyChanged(string propertyName)

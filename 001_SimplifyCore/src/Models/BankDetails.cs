@@ -118,7 +118,7 @@ namespace Simplify.Core.Models
 		/// </summary>
 		public static BankDetails GetData(IDataRecord record)
 		{
-			var result = new BankDetails
+			return new BankDetails
 			{
 				Id = (int)record["Id"],
 				AccountId = (int)record["AccountId"],
@@ -129,8 +129,6 @@ namespace Simplify.Core.Models
 				IFSCCode = (string)record["IFSCCode"],
 				Remarks = (string)record["Remarks"]
 			};
-
-			return result;
 		}
 
 		public virtual void NotifyPropertyChanged(string propertyName)

@@ -80,7 +80,7 @@ namespace Simplify.Core.Models
 		/// </summary>
 		public static Groups GetData(IDataRecord record)
 		{
-			var result = new Groups
+			return new Groups
 			{
 				Id = (int)record["Id"],
 				ParentId = (int)record["ParentId"],
@@ -88,8 +88,6 @@ namespace Simplify.Core.Models
 				Type = (int)record["Type"],
 				Status = (int)record["Status"]
 			};
-
-			return result;
 		}
 
 		/// <summary>

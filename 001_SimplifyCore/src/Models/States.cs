@@ -26,10 +26,8 @@ namespace Simplify.Core.Models
 
         public static List<States> GetList()
         {
-            // An empty instance passed to Database.Select.
-            var hr = new States();
             var list = new List<States>();
-            foreach (var item in Database.Select(hr))
+            foreach (var item in Database.Select(new States()))
             {
                 list.Add(GetData(item));
             }

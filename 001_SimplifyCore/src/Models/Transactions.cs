@@ -87,7 +87,6 @@ namespace Simplify.Core.Models
         private static void Post(TransactionType type, int id, string series, int invoiceNo, DateTime date, int debit, int credit, decimal amount, int userId, bool forEditing)
         {
             // Pages find the entries of an invoice by its type, series and its number as ReferenceNo.
-            var reference = invoiceNo.ToString();
             if (forEditing)
                 RemovePosted(type, series, invoiceNo);
 
@@ -97,7 +96,7 @@ namespace Simplify.Core.Models
                 Series = series,
                 TransactionNo = invoiceNo,
                 InternalReference = id,
-                ReferenceNo = reference,
+                ReferenceNo = invoiceNo.ToString(),
                 TransactionDate = date,
                 ValueDate = date,
                 Debit = debit,
