@@ -76,7 +76,7 @@ namespace Simplify
             if (number == int.MinValue)
                 return "Minus Two Hundred and Fourteen Crore Seventy Four Lakh Eighty Three Thousand Six Hundred and Forty Eight";
 
-            int[] num = new int[4];
+            int[] groups = new int[4];
             int first = 0;
 
             int u, h, t;
@@ -91,20 +91,20 @@ namespace Simplify
             string[] words2 = { "Twenty ", "Thirty ", "Forty ", "Fifty ", "Sixty ", "Seventy ", "Eighty ", "Ninety " };
             string[] words3 = { "Thousand ", "Lakh ", "Crore " };
             // For 123456789: units 789, thousands 56, lakhs 34, crores 12.
-            num[0] = number % 1000;           // units
-            num[1] = number / 1000;
-            num[2] = number / 100000;
+            groups[0] = number % 1000;        // units
+            groups[1] = number / 1000;
+            groups[2] = number / 100000;
             // Subtracting the lakh part keeps the thousands group to two digits, e.g. 123456 gives
             // 123 minus 100 times 1, which is 23.
-            num[1] = num[1] - 100 * num[2];   // thousands
+            groups[1] = groups[1] - 100 * groups[2];   // thousands
             // Crores are not reduced further, so the crore group can go past two digits and is
             // read with hundreds.
-            num[3] = number / 10000000;       // crores
-            num[2] = num[2] - 100 * num[3];   // lakhs
+            groups[3] = number / 10000000;    // crores
+            groups[2] = groups[2] - 100 * groups[3];   // lakhs
             // Finds the highest non-zero group; it stays 0 when only units are present.
             for (int i = 3; i > 0; i--)
             {
-                if (num[i] != 0)
+                if (groups[i] != 0)
                 {
                     first = i;
                     break;
@@ -112,10 +112,10 @@ namespace Simplify
             }
             for (int i = first; i >= 0; i--)
             {
-                if (num[i] == 0) continue;
-                u = num[i] % 10;              // ones 
-                t = num[i] / 10;
-                h = num[i] / 100;             // hundreds
+                if (groups[i] == 0) continue;
+                u = groups[i] % 10;           // ones 
+                t = groups[i] / 10;
+                h = groups[i] / 100;          // hundreds
                 t = t - 10 * h;               // tens
                 if (h > 0) sb.Append(words0[h] + "Hundred ");
                 if (u > 0 || t > 0)
@@ -142,9 +142,9 @@ namespace Simplify
         /// </summary>
         public static string GetString(string d, string start, string end)
         {
-            int startFlag = d.IndexOf(start) + start.Length;
-            int endFlag = d.IndexOf(end, startFlag);
-            return d.Substring(startFlag, endFlag - startFlag);
+            int startIndex = d.IndexOf(start) + start.Length;
+            int endIndex = d.IndexOf(end, startIndex);
+            return d.Substring(startIndex, endIndex - startIndex);
         }
 
         /// <summary>
