@@ -240,7 +240,7 @@ namespace Simplify.Reports
             // A ledger named like "closing stock" wins; otherwise the value comes from the stock
             // report for the same period. A ledger in one of the groups above is already counted
             // in its group's row.
-            var stkBalance1 = new LedgerBalance
+            var closingStock = new LedgerBalance
             {
                 Id = -2,
                 LedgerName = "Closing Stock",
@@ -251,10 +251,10 @@ namespace Simplify.Reports
                 OpeningBalance = 0
             };
 
-            if (stkBalance1.CreditAmount != 0 && (stkValue == 0 || !groups.Any(a => a.Id == stk.GroupId && !a.Name.ToLower().Contains("profit & loss"))))
+            if (closingStock.CreditAmount != 0 && (stkValue == 0 || !groups.Any(a => a.Id == stk.GroupId && !a.Name.ToLower().Contains("profit & loss"))))
             {
-                ldL.Add(new PrintList { Text = stkBalance1.LedgerName, Value = Math.Abs(stkBalance1.CreditAmount), SubText = "" });
-                TotalCB += Math.Abs(stkBalance1.CreditAmount);
+                ldL.Add(new PrintList { Text = closingStock.LedgerName, Value = Math.Abs(closingStock.CreditAmount), SubText = "" });
+                TotalCB += Math.Abs(closingStock.CreditAmount);
             }
 
             int maxL = ldL.Count();

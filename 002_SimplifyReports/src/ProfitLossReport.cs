@@ -82,7 +82,7 @@ namespace Simplify.Reports
             // The synthetic Id -1 lets the lookup in the loops below find this row in allLedgers;
             // a booked opening stock balance takes precedence over the stock valuation at the from
             // date.
-            LedgerBalance obj = new LedgerBalance
+            LedgerBalance openingStock = new LedgerBalance
             {
                 Id = -1,
                 LedgerName = "Opening Stock",
@@ -94,7 +94,7 @@ namespace Simplify.Reports
             };
             // Id -2 is the matching closing stock row, valued over from to upto when no closing
             // stock ledger carries a balance.
-            LedgerBalance obj1 = new LedgerBalance
+            LedgerBalance closingStock = new LedgerBalance
             {
                 Id = -2,
                 LedgerName = "Closing Stock",
@@ -104,13 +104,13 @@ namespace Simplify.Reports
                 GroupName = "Closing Stock",
                 OpeningBalance = 0
             };
-            allLedgers.Add(obj);
-            allLedgers.Add(obj1);
+            allLedgers.Add(openingStock);
+            allLedgers.Add(closingStock);
             // Sorting happens before the two stock rows are placed, so opening stock always comes
             // first and closing stock always comes last.
             allUnders = allUnders.OrderBy(a=>a.LedgerName).ToList();
-            allUnders.Insert(0, obj);
-            allUnders.Add(obj1);
+            allUnders.Insert(0, openingStock);
+            allUnders.Add(closingStock);
 
             foreach (var l in allUnders)
             {

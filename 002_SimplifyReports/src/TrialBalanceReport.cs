@@ -64,7 +64,7 @@ namespace Simplify.Reports
             }
             // A booked opening stock balance wins; otherwise the stock valuation at from is
             // listed, as in the profit and loss statement.
-            LedgerBalance obj = new LedgerBalance
+            LedgerBalance openingStock = new LedgerBalance
             {
                 Id = -1,
                 LedgerName = "Opening Stock",
@@ -74,7 +74,7 @@ namespace Simplify.Reports
                 GroupName = "Opening Stock",
                 OpeningBalance = 0
             };
-            os = obj.DebitAmount;
+            os = openingStock.DebitAmount;
             int counter = 0;
             {
                 // No stock row appears when both the booked balance and the valuation are zero.
