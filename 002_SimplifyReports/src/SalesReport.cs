@@ -744,7 +744,7 @@ namespace Simplify.Reports {
                 repeat = repeat.Replace("{{IAMT}}", ReportHelpers.ZeroHyphen(SaleAmount, "N2"));
                 repeat = repeat.Replace("{{RAMT}}", ReportHelpers.ZeroHyphen(Receipt, "N2"));
                 repeat = repeat.Replace("{{BAMT}}", ReportHelpers.ZeroHyphen(Balance, "N2"));
-                repeat = repeat.Replace("{{DAYS}}", ReportHelpers.ZeroHyphen((decimal)d, "N0"));
+                repeat = repeat.Replace("{{DAYS}}", ReportHelpers.ZeroHyphen(d, "N0"));
 
                 TotalSaleAmount += SaleAmount;
                 TotalReceipt += Receipt;
