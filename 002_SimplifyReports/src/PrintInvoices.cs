@@ -181,7 +181,7 @@ namespace Simplify.Reports
             baseTemplate = ReportHelpers.GetBase(baseTemplate, "<REPEAT2>", "</REPEAT2>", "2");
 
             string newProduct = "";
-            string newTaxSplit = "";
+            string newProducts = "";
             var count = 0;
 
             var taxSplitList = new List<TaxSplit>();
@@ -240,9 +240,7 @@ namespace Simplify.Reports
                     STaxAmount = item.SGSTAmount
                 });
 
-                // The accumulator is named newTaxSplit but holds the joined product rows. It is
-                // written into BASEREPEAT, while newTaxSplits holds the tax summary.
-                newTaxSplit += newProduct;
+                newProducts += newProduct;
             }
 
             // Fill the missing tax rates so every row can be grouped by one key. A purely local
@@ -314,7 +312,7 @@ namespace Simplify.Reports
             baseTemplate = baseTemplate.Replace("{{TCG}}", ReportHelpers.ZeroHyphenAmount(tt2));
             baseTemplate = baseTemplate.Replace("{{TSG}}", ReportHelpers.ZeroHyphenAmount(tt3));
             baseTemplate = baseTemplate.Replace("{{TIG}}", ReportHelpers.ZeroHyphenAmount(tt4));
-            baseTemplate = baseTemplate.Replace("<BASEREPEAT>", newTaxSplit);
+            baseTemplate = baseTemplate.Replace("<BASEREPEAT>", newProducts);
             template = baseTemplate.Replace("<BASEREPEAT2>", newTaxSplits);
 
             return template;
@@ -445,7 +443,7 @@ namespace Simplify.Reports
             baseTemplate = ReportHelpers.GetBase(baseTemplate, "<REPEAT2>", "</REPEAT2>", "2");
 
             string newProduct = "";
-            string newTaxSplit = "";
+            string newProducts = "";
             var count = 0;
 
             var taxSplitList = new List<TaxSplit>();
@@ -494,7 +492,7 @@ namespace Simplify.Reports
                     STaxAmount = item.SGSTAmount
                 });
 
-                newTaxSplit += newProduct;
+                newProducts += newProduct;
             }
 
             foreach (var item in taxSplitList)
@@ -547,7 +545,7 @@ namespace Simplify.Reports
             baseTemplate = baseTemplate.Replace("{{TCG}}", ReportHelpers.ZeroHyphenAmount(tt2));
             baseTemplate = baseTemplate.Replace("{{TSG}}", ReportHelpers.ZeroHyphenAmount(tt3));
             baseTemplate = baseTemplate.Replace("{{TIG}}", ReportHelpers.ZeroHyphenAmount(tt4));
-            baseTemplate = baseTemplate.Replace("<BASEREPEAT>", newTaxSplit);
+            baseTemplate = baseTemplate.Replace("<BASEREPEAT>", newProducts);
             template = baseTemplate.Replace("<BASEREPEAT2>", newTaxSplits);
 
             return template;
@@ -674,7 +672,7 @@ namespace Simplify.Reports
             baseTemplate = ReportHelpers.GetBase(baseTemplate, "<REPEAT2>", "</REPEAT2>", "2");
 
             string newProduct = "";
-            string newTaxSplit = "";
+            string newProducts = "";
             var count = 0;
 
             var taxSplitList = new List<TaxSplit>();
@@ -723,7 +721,7 @@ namespace Simplify.Reports
                     STaxAmount = item.SGSTAmount
                 });
 
-                newTaxSplit += newProduct;
+                newProducts += newProduct;
             }
 
             foreach (var item in taxSplitList)
@@ -779,7 +777,7 @@ namespace Simplify.Reports
             // The sales-return template is reused, so its heading is swapped here. The swap works
             // only if the template contains this exact text.
             baseTemplate = baseTemplate.Replace("TAX INVOICE / SALES RETURN", "TAX INVOICE / PURCHASES RETURN");
-            baseTemplate = baseTemplate.Replace("<BASEREPEAT>", newTaxSplit);
+            baseTemplate = baseTemplate.Replace("<BASEREPEAT>", newProducts);
             template = baseTemplate.Replace("<BASEREPEAT2>", newTaxSplits);
 
             return template;
