@@ -271,10 +271,10 @@ namespace Simplify.Reports
             // below, so the first row supplies only the percentage labels.
             var unique = taxSplitList.GroupBy(a => a.ITaxRate).Select(a => a.First()).OrderBy(a => a.ITaxRate);
 
-            decimal tt1 = 0;
-            decimal tt2 = 0;
-            decimal tt3 = 0;
-            decimal tt4 = 0;
+            decimal totalTaxValue = 0;
+            decimal totalCgst = 0;
+            decimal totalSgst = 0;
+            decimal totalIgst = 0;
             foreach (var u in unique)
             {
                 string tSplit = taxSplit;
@@ -298,20 +298,20 @@ namespace Simplify.Reports
 
                 // These running totals feed the footer of the tax summary. They are built only
                 // from the per-rate sums, so cess amounts never reach the footer.
-                tt1 += taxValue;
-                tt2 += cgst;
-                tt3 += sgst;
-                tt4 += igst;
+                totalTaxValue += taxValue;
+                totalCgst += cgst;
+                totalSgst += sgst;
+                totalIgst += igst;
                 newTaxSplits += tSplit;
             }
 
             // The totals and markers are filled on baseTemplate, and the earlier header
             // replacements carry over only through GetBase. The final step assigns the result back
             // to template, which is what gets returned.
-            baseTemplate = baseTemplate.Replace("{{TTV}}", ReportHelpers.ZeroHyphenAmount(tt1));
-            baseTemplate = baseTemplate.Replace("{{TCG}}", ReportHelpers.ZeroHyphenAmount(tt2));
-            baseTemplate = baseTemplate.Replace("{{TSG}}", ReportHelpers.ZeroHyphenAmount(tt3));
-            baseTemplate = baseTemplate.Replace("{{TIG}}", ReportHelpers.ZeroHyphenAmount(tt4));
+            baseTemplate = baseTemplate.Replace("{{TTV}}", ReportHelpers.ZeroHyphenAmount(totalTaxValue));
+            baseTemplate = baseTemplate.Replace("{{TCG}}", ReportHelpers.ZeroHyphenAmount(totalCgst));
+            baseTemplate = baseTemplate.Replace("{{TSG}}", ReportHelpers.ZeroHyphenAmount(totalSgst));
+            baseTemplate = baseTemplate.Replace("{{TIG}}", ReportHelpers.ZeroHyphenAmount(totalIgst));
             baseTemplate = baseTemplate.Replace("<BASEREPEAT>", newProducts);
             template = baseTemplate.Replace("<BASEREPEAT2>", newTaxSplits);
 
@@ -514,10 +514,10 @@ namespace Simplify.Reports
             var newTaxSplits = "";
             var unique = taxSplitList.GroupBy(a => a.ITaxRate).Select(a => a.First()).OrderBy(a => a.ITaxRate);
 
-            decimal tt1 = 0;
-            decimal tt2 = 0;
-            decimal tt3 = 0;
-            decimal tt4 = 0;
+            decimal totalTaxValue = 0;
+            decimal totalCgst = 0;
+            decimal totalSgst = 0;
+            decimal totalIgst = 0;
             foreach (var u in unique)
             {
                 string tSplit = taxSplit;
@@ -534,17 +534,17 @@ namespace Simplify.Reports
                 tSplit = tSplit.Replace("{{SGA}}", ReportHelpers.ZeroHyphenAmount(sgst));
                 tSplit = tSplit.Replace("{{IGA}}", ReportHelpers.ZeroHyphenAmount(igst));
 
-                tt1 += taxValue;
-                tt2 += cgst;
-                tt3 += sgst;
-                tt4 += igst;
+                totalTaxValue += taxValue;
+                totalCgst += cgst;
+                totalSgst += sgst;
+                totalIgst += igst;
                 newTaxSplits += tSplit;
             }
 
-            baseTemplate = baseTemplate.Replace("{{TTV}}", ReportHelpers.ZeroHyphenAmount(tt1));
-            baseTemplate = baseTemplate.Replace("{{TCG}}", ReportHelpers.ZeroHyphenAmount(tt2));
-            baseTemplate = baseTemplate.Replace("{{TSG}}", ReportHelpers.ZeroHyphenAmount(tt3));
-            baseTemplate = baseTemplate.Replace("{{TIG}}", ReportHelpers.ZeroHyphenAmount(tt4));
+            baseTemplate = baseTemplate.Replace("{{TTV}}", ReportHelpers.ZeroHyphenAmount(totalTaxValue));
+            baseTemplate = baseTemplate.Replace("{{TCG}}", ReportHelpers.ZeroHyphenAmount(totalCgst));
+            baseTemplate = baseTemplate.Replace("{{TSG}}", ReportHelpers.ZeroHyphenAmount(totalSgst));
+            baseTemplate = baseTemplate.Replace("{{TIG}}", ReportHelpers.ZeroHyphenAmount(totalIgst));
             baseTemplate = baseTemplate.Replace("<BASEREPEAT>", newProducts);
             template = baseTemplate.Replace("<BASEREPEAT2>", newTaxSplits);
 
@@ -743,10 +743,10 @@ namespace Simplify.Reports
             var newTaxSplits = "";
             var unique = taxSplitList.GroupBy(a => a.ITaxRate).Select(a => a.First()).OrderBy(a => a.ITaxRate);
 
-            decimal tt1 = 0;
-            decimal tt2 = 0;
-            decimal tt3 = 0;
-            decimal tt4 = 0;
+            decimal totalTaxValue = 0;
+            decimal totalCgst = 0;
+            decimal totalSgst = 0;
+            decimal totalIgst = 0;
             foreach (var u in unique)
             {
                 string tSplit = taxSplit;
@@ -763,17 +763,17 @@ namespace Simplify.Reports
                 tSplit = tSplit.Replace("{{SGA}}", ReportHelpers.ZeroHyphenAmount(sgst));
                 tSplit = tSplit.Replace("{{IGA}}", ReportHelpers.ZeroHyphenAmount(igst));
 
-                tt1 += taxValue;
-                tt2 += cgst;
-                tt3 += sgst;
-                tt4 += igst;
+                totalTaxValue += taxValue;
+                totalCgst += cgst;
+                totalSgst += sgst;
+                totalIgst += igst;
                 newTaxSplits += tSplit;
             }
 
-            baseTemplate = baseTemplate.Replace("{{TTV}}", ReportHelpers.ZeroHyphenAmount(tt1));
-            baseTemplate = baseTemplate.Replace("{{TCG}}", ReportHelpers.ZeroHyphenAmount(tt2));
-            baseTemplate = baseTemplate.Replace("{{TSG}}", ReportHelpers.ZeroHyphenAmount(tt3));
-            baseTemplate = baseTemplate.Replace("{{TIG}}", ReportHelpers.ZeroHyphenAmount(tt4));
+            baseTemplate = baseTemplate.Replace("{{TTV}}", ReportHelpers.ZeroHyphenAmount(totalTaxValue));
+            baseTemplate = baseTemplate.Replace("{{TCG}}", ReportHelpers.ZeroHyphenAmount(totalCgst));
+            baseTemplate = baseTemplate.Replace("{{TSG}}", ReportHelpers.ZeroHyphenAmount(totalSgst));
+            baseTemplate = baseTemplate.Replace("{{TIG}}", ReportHelpers.ZeroHyphenAmount(totalIgst));
             // The sales-return template is reused, so its heading is swapped here. The swap works
             // only if the template contains this exact text.
             baseTemplate = baseTemplate.Replace("TAX INVOICE / SALES RETURN", "TAX INVOICE / PURCHASES RETURN");
