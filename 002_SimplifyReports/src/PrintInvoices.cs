@@ -557,22 +557,22 @@ namespace Simplify.Reports
         /// </summary>
         public static string SelectedPurchasesReturnInvoice(int PurchasesReturnId)
         {
-            var salesRow = Database.GetList<PurchasesReturn>().Where(a => a.Id == PurchasesReturnId).FirstOrDefault();
-            if (null == salesRow)
+            var purchasesReturnRow = Database.GetList<PurchasesReturn>().Where(a => a.Id == PurchasesReturnId).FirstOrDefault();
+            if (null == purchasesReturnRow)
                 return "";
 
             string type = "local-return";
-            if (salesRow.InterstateSale == 1)
+            if (purchasesReturnRow.InterstateSale == 1)
                 type = "other-return";
 
             var template = LoadInvoiceTemplate(type);
             if (template == "")
                 return "";
 
-            string detailsSql = $"SELECT * FROM PurchaseReturnDetails WHERE PurchasesReturnId={salesRow.Id}";
+            string detailsSql = $"SELECT * FROM PurchaseReturnDetails WHERE PurchasesReturnId={purchasesReturnRow.Id}";
             foreach (var query in Database.Query(detailsSql))
             {
-                salesRow.Item.Add(PurchaseReturnDetails.GetData(query));
+                purchasesReturnRow.Item.Add(PurchaseReturnDetails.GetData(query));
             }
 
             var profileData = Database.Result<Profile>(Database.Query("SELECT TOP 1 * FROM PROFILE")).FirstOrDefault();
@@ -580,8 +580,8 @@ namespace Simplify.Reports
             var bankDetails = BankDetails.GetData(Database.Query("SELECT * FROM BankDetails WHERE AccountId=0").FirstOrDefault());
             
             // Both the billing and the place-of-supply states come from the billing party's state.
-            var billState = States.GetData(Database.Select(new States { Id = salesRow.BilledTo.StateId }).FirstOrDefault());
-            var shipState = States.GetData(Database.Select(new States { Id = salesRow.BilledTo.StateId }).FirstOrDefault());
+            var billState = States.GetData(Database.Select(new States { Id = purchasesReturnRow.BilledTo.StateId }).FirstOrDefault());
+            var shipState = States.GetData(Database.Select(new States { Id = purchasesReturnRow.BilledTo.StateId }).FirstOrDefault());
 
             template = template.Replace("{{PATH}}", ReportHelpers.GetPath());
             template = template.Replace("{{COMPANY}}", profileData.Name);
@@ -604,65 +604,65 @@ namespace Simplify.Reports
             template = template.Replace("{{ATYPE}}", bankDetails.AccountType);
             template = template.Replace("{{IFSC}}", bankDetails.IFSCCode);
 
-            template = template.Replace("{{PAYBY}}", salesRow.PaymentMode == 1 ? salesRow.PayByDate.ToString("dd-MM-yyyy") : "");
-            template = template.Replace("{{BILLTYPE}}", salesRow.PaymentMode == 0 ? "CASH" : salesRow.PaymentMode == 1 ? "CREDIT" : "BANK");
-            template = template.Replace("{{TRC}}", salesRow.ReverseCharge == 0 ? "No" : "Yes");
+            template = template.Replace("{{PAYBY}}", purchasesReturnRow.PaymentMode == 1 ? purchasesReturnRow.PayByDate.ToString("dd-MM-yyyy") : "");
+            template = template.Replace("{{BILLTYPE}}", purchasesReturnRow.PaymentMode == 0 ? "CASH" : purchasesReturnRow.PaymentMode == 1 ? "CREDIT" : "BANK");
+            template = template.Replace("{{TRC}}", purchasesReturnRow.ReverseCharge == 0 ? "No" : "Yes");
 
             /**************************** Invoice details *****************/
-            template = template.Replace("{{INVNO}}", salesRow.InvoiceNo.ToString());
-            template = template.Replace("{{INVDATE}}", salesRow.InvoiceDate.ToString("dd-MM-yyyy"));
-            template = template.Replace("{{INVDATETIME}}", salesRow.InvoiceDate.ToString("dd-MM-yyyy h:mm tt"));
-            template = template.Replace("{{OINVNO}}", salesRow.OriginalInvNo);
-            template = template.Replace("{{OINVDATE}}", salesRow.OriginalInvDate.ToString("dd-MM-yyyy"));
+            template = template.Replace("{{INVNO}}", purchasesReturnRow.InvoiceNo.ToString());
+            template = template.Replace("{{INVDATE}}", purchasesReturnRow.InvoiceDate.ToString("dd-MM-yyyy"));
+            template = template.Replace("{{INVDATETIME}}", purchasesReturnRow.InvoiceDate.ToString("dd-MM-yyyy h:mm tt"));
+            template = template.Replace("{{OINVNO}}", purchasesReturnRow.OriginalInvNo);
+            template = template.Replace("{{OINVDATE}}", purchasesReturnRow.OriginalInvDate.ToString("dd-MM-yyyy"));
 
-            template = template.Replace("{{MOT}}", salesRow.TransportMode);
-            template = template.Replace("{{VNO}}", salesRow.VehicleNo);
+            template = template.Replace("{{MOT}}", purchasesReturnRow.TransportMode);
+            template = template.Replace("{{VNO}}", purchasesReturnRow.VehicleNo);
 
             template = template.Replace("{{SUPPLYPC}}", shipState.Name + " (" + shipState.Code + ")");
 
             /**************************** Billing Details *****************/
-            template = template.Replace("{{BCOMPANY}}", salesRow.BilledTo.Name);
-            template = template.Replace("{{BADDRESS}}", salesRow.BilledTo.Address);
-            template = template.Replace("{{BCITY}}", salesRow.BilledTo.City);
-            template = template.Replace("{{BPIN}}", salesRow.BilledTo.Pincode);
+            template = template.Replace("{{BCOMPANY}}", purchasesReturnRow.BilledTo.Name);
+            template = template.Replace("{{BADDRESS}}", purchasesReturnRow.BilledTo.Address);
+            template = template.Replace("{{BCITY}}", purchasesReturnRow.BilledTo.City);
+            template = template.Replace("{{BPIN}}", purchasesReturnRow.BilledTo.Pincode);
             template = template.Replace("{{BSTATE}}", billState.Name);
-            template = template.Replace("{{BPHONE}}", salesRow.BilledTo.Phone);
-            template = template.Replace("{{BFAX}}", salesRow.BilledTo.Fax);
-            template = template.Replace("{{BMOBILE}}", salesRow.BilledTo.Mobile);
+            template = template.Replace("{{BPHONE}}", purchasesReturnRow.BilledTo.Phone);
+            template = template.Replace("{{BFAX}}", purchasesReturnRow.BilledTo.Fax);
+            template = template.Replace("{{BMOBILE}}", purchasesReturnRow.BilledTo.Mobile);
             template = template.Replace("{{BSCODE}}", billState.Code);
-            template = template.Replace("{{BGST}}", salesRow.BilledTo.GSTin);
+            template = template.Replace("{{BGST}}", purchasesReturnRow.BilledTo.GSTin);
 
 
             /************************ Calculations ***********************/
-            template = template.Replace("{{TQTY}}", ReportHelpers.ZeroHyphenAmount(salesRow.TotalQuantity));
-            template = template.Replace("{{PBV}}", ReportHelpers.ZeroHyphenAmount(salesRow.BasicAmount));
-            template = template.Replace("{{PDISC}}", ReportHelpers.ZeroHyphenAmount(salesRow.InvoiceDiscount));
-            decimal CalcPartTotal = salesRow.BasicAmount - salesRow.Discount;
+            template = template.Replace("{{TQTY}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.TotalQuantity));
+            template = template.Replace("{{PBV}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.BasicAmount));
+            template = template.Replace("{{PDISC}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.InvoiceDiscount));
+            decimal CalcPartTotal = purchasesReturnRow.BasicAmount - purchasesReturnRow.Discount;
             template = template.Replace("{{PTV}}", ReportHelpers.ZeroHyphenAmount(CalcPartTotal));
-            template = template.Replace("{{PCGST}}", ReportHelpers.ZeroHyphenAmount(salesRow.CGST));
-            template = template.Replace("{{PSGST}}", ReportHelpers.ZeroHyphenAmount(salesRow.SGST));
-            template = template.Replace("{{PIGST}}", ReportHelpers.ZeroHyphenAmount(salesRow.IGST));
-            template = template.Replace("{{PCESS}}", ReportHelpers.ZeroHyphenAmount(salesRow.Cess));
-            decimal TotalTax = salesRow.CGST + salesRow.SGST + salesRow.IGST + salesRow.Cess;
-            decimal TotalRTax = salesRow.ReverseCGST + salesRow.ReverseSGST + salesRow.ReverseIGST + salesRow.ReverseCess;
+            template = template.Replace("{{PCGST}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.CGST));
+            template = template.Replace("{{PSGST}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.SGST));
+            template = template.Replace("{{PIGST}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.IGST));
+            template = template.Replace("{{PCESS}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.Cess));
+            decimal TotalTax = purchasesReturnRow.CGST + purchasesReturnRow.SGST + purchasesReturnRow.IGST + purchasesReturnRow.Cess;
+            decimal TotalRTax = purchasesReturnRow.ReverseCGST + purchasesReturnRow.ReverseSGST + purchasesReturnRow.ReverseIGST + purchasesReturnRow.ReverseCess;
             template = template.Replace("{{ITAX}}", ReportHelpers.ZeroHyphenAmount(TotalTax - TotalRTax));
 
-            template = template.Replace("{{ERNO}}", salesRow.ERNo);
+            template = template.Replace("{{ERNO}}", purchasesReturnRow.ERNo);
 
-            decimal CalcSubTotal = CalcPartTotal + salesRow.CGST + salesRow.SGST + salesRow.IGST + salesRow.Cess - TotalRTax;
+            decimal CalcSubTotal = CalcPartTotal + purchasesReturnRow.CGST + purchasesReturnRow.SGST + purchasesReturnRow.IGST + purchasesReturnRow.Cess - TotalRTax;
             template = template.Replace("{{IST}}", ReportHelpers.ZeroHyphenAmount(CalcSubTotal));
-            template = template.Replace("{{IHC}}", ReportHelpers.ZeroHyphenAmount(salesRow.HandlingCharge));
-            template = template.Replace("{{IIC}}", ReportHelpers.ZeroHyphenAmount(salesRow.InsuranceCharge));
-            template = template.Replace("{{IOC}}", ReportHelpers.ZeroHyphenAmount(salesRow.OtherCharge));
-            template = template.Replace("{{IROUND}}", ReportHelpers.ZeroHyphenAmount(salesRow.Rounding));
-            decimal CalcTotal = CalcSubTotal + salesRow.HandlingCharge + salesRow.InsuranceCharge + salesRow.OtherCharge + salesRow.Rounding;
+            template = template.Replace("{{IHC}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.HandlingCharge));
+            template = template.Replace("{{IIC}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.InsuranceCharge));
+            template = template.Replace("{{IOC}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.OtherCharge));
+            template = template.Replace("{{IROUND}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.Rounding));
+            decimal CalcTotal = CalcSubTotal + purchasesReturnRow.HandlingCharge + purchasesReturnRow.InsuranceCharge + purchasesReturnRow.OtherCharge + purchasesReturnRow.Rounding;
             template = template.Replace("{{ITOTAL}}", ReportHelpers.ZeroHyphenAmount(Math.Round(CalcTotal, 2)));
             template = template.Replace("{{ITOTALWORDS}}", ReportHelpers.RupeesInwords(Math.Round(CalcTotal, 2)));
 
-            template = template.Replace("{{RCGST}}", ReportHelpers.ZeroHyphenAmount(salesRow.ReverseCGST));
-            template = template.Replace("{{RSGST}}", ReportHelpers.ZeroHyphenAmount(salesRow.ReverseSGST));
-            template = template.Replace("{{RIGST}}", ReportHelpers.ZeroHyphenAmount(salesRow.ReverseIGST));
-            template = template.Replace("{{RCESS}}", ReportHelpers.ZeroHyphenAmount(salesRow.ReverseCess));
+            template = template.Replace("{{RCGST}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.ReverseCGST));
+            template = template.Replace("{{RSGST}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.ReverseSGST));
+            template = template.Replace("{{RIGST}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.ReverseIGST));
+            template = template.Replace("{{RCESS}}", ReportHelpers.ZeroHyphenAmount(purchasesReturnRow.ReverseCess));
 
             /*********** Replacing the products *************/
             var product = ReportHelpers.GetString(template, "<REPEAT>", "</REPEAT>");
@@ -676,7 +676,7 @@ namespace Simplify.Reports
             var count = 0;
 
             var taxSplitList = new List<TaxSplit>();
-            foreach (var item in salesRow.Item)
+            foreach (var item in purchasesReturnRow.Item)
             {
                 newProduct = product;
                 count += 1;
