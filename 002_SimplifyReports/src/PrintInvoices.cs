@@ -44,11 +44,11 @@ namespace Simplify.Reports
 
             // Choose the state used for place of supply. When no shipping party is set (ShippedId
             // is 0), the billing party's state is used instead.
-            var cc = salesRow.ShippedTo.StateId;
-            if (salesRow.ShippedId == 0) cc = salesRow.BilledTo.StateId;
+            var supplyStateId = salesRow.ShippedTo.StateId;
+            if (salesRow.ShippedId == 0) supplyStateId = salesRow.BilledTo.StateId;
 
             var billState = States.GetData(Database.Select(new States { Id = salesRow.BilledTo.StateId }).FirstOrDefault());
-            var shipState = States.GetData(Database.Select(new States { Id = cc }).FirstOrDefault());
+            var shipState = States.GetData(Database.Select(new States { Id = supplyStateId }).FirstOrDefault());
 
             template = template.Replace("{{PATH}}", ReportHelpers.GetPath());
             template = template.Replace("{{COMPANY}}", profileData.Name);
@@ -349,10 +349,10 @@ namespace Simplify.Reports
 
             // Returns carry no separate shipping party here, so the supply state is the billing
             // state.
-            var cc = salesRow.BilledTo.StateId;
+            var supplyStateId = salesRow.BilledTo.StateId;
 
             var billState = States.GetData(Database.Select(new States { Id = salesRow.BilledTo.StateId }).FirstOrDefault());
-            var shipState = States.GetData(Database.Select(new States { Id = cc }).FirstOrDefault());
+            var shipState = States.GetData(Database.Select(new States { Id = supplyStateId }).FirstOrDefault());
 
             template = template.Replace("{{PATH}}", ReportHelpers.GetPath());
             template = template.Replace("{{COMPANY}}", profileData.Name);
