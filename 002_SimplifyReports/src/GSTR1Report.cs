@@ -290,7 +290,7 @@ namespace Simplify.Reports
                         // Each sales return becomes a credit note ("C") with reason "01" and is
                         // never marked pre-GST. The return's own number and date are the voucher;
                         // the original invoice number and date are the referenced invoice.
-                        CDNR b2b = new CDNR
+                        CDNR cdnr = new CDNR
                         {
                             GSTin = sale.BilledTo.GSTin,
                             VoucherNo = sale.InvoiceNo.ToString(),
@@ -308,17 +308,17 @@ namespace Simplify.Reports
                         };
                         if (rate.IGST != .00M)
                         {
-                            b2b.TaxRate = rate.IGST;
-                            b2b.TaxableValue = saleDetails.Where(a => a.IGST == rate.IGST).Sum(a => a.SubTotal);
-                            b2b.CessAmount = saleDetails.Where(a => a.IGST == rate.IGST).Sum(a => a.CessAmount);
+                            cdnr.TaxRate = rate.IGST;
+                            cdnr.TaxableValue = saleDetails.Where(a => a.IGST == rate.IGST).Sum(a => a.SubTotal);
+                            cdnr.CessAmount = saleDetails.Where(a => a.IGST == rate.IGST).Sum(a => a.CessAmount);
                         }
                         else
                         {
-                            b2b.TaxRate = (rate.CGST + rate.SGST);
-                            b2b.TaxableValue = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
-                            b2b.CessAmount = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
+                            cdnr.TaxRate = (rate.CGST + rate.SGST);
+                            cdnr.TaxableValue = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
+                            cdnr.CessAmount = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
                         }
-                        cdnrEntries.Add(b2b);
+                        cdnrEntries.Add(cdnr);
                     }
                 }
             }
@@ -366,7 +366,7 @@ namespace Simplify.Reports
                     var saleBrokenUpGSTRate = saleDetails.GroupBy(a => a.IGST == .00M ? (a.CGST + a.SGST) : (a.IGST)).Distinct().Select(a => a.First()).OrderBy(a => a.IGST == .00M ? (a.CGST + a.SGST) : (a.IGST));
                     foreach (var rate in saleBrokenUpGSTRate)
                     {
-                        CDNUR b2b = new CDNUR
+                        CDNUR cdnur = new CDNUR
                         {
                             URType = "B2CL",
                             VoucherNo = sale.InvoiceNo.ToString(),
@@ -384,17 +384,17 @@ namespace Simplify.Reports
                         };
                         if (rate.IGST != .00M)
                         {
-                            b2b.TaxRate = rate.IGST;
-                            b2b.TaxableValue = saleDetails.Where(a => a.IGST == rate.IGST).Sum(a => a.SubTotal);
-                            b2b.CessAmount = saleDetails.Where(a => a.IGST == rate.IGST).Sum(a => a.CessAmount);
+                            cdnur.TaxRate = rate.IGST;
+                            cdnur.TaxableValue = saleDetails.Where(a => a.IGST == rate.IGST).Sum(a => a.SubTotal);
+                            cdnur.CessAmount = saleDetails.Where(a => a.IGST == rate.IGST).Sum(a => a.CessAmount);
                         }
                         else
                         {
-                            b2b.TaxRate = (rate.CGST + rate.SGST);
-                            b2b.TaxableValue = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
-                            b2b.CessAmount = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
+                            cdnur.TaxRate = (rate.CGST + rate.SGST);
+                            cdnur.TaxableValue = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.SubTotal);
+                            cdnur.CessAmount = saleDetails.Where(a => a.IGST == .00M && (a.CGST + a.SGST) == (rate.CGST + rate.SGST)).Sum(a => a.CessAmount);
                         }
-                        cdnurEntries.Add(b2b);
+                        cdnurEntries.Add(cdnur);
                     }
                 }
             }
