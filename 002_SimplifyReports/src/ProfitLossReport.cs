@@ -56,7 +56,6 @@ namespace Simplify.Reports
             // undone when allUnders is re-sorted by ledger name below.
             var groups = Database.Result<Groups>(Database.Query(@"SELECT * FROM Groups WHERE Type>=3 AND Type<=8 ORDER BY Name"));
 
-            var AllUnderG = BalanceViewModel.GetGroupBalances(from, upto);
             var allLedgers = BalanceViewModel.GetLedgerBalances(from, upto, 0).ToList();
             #region
             List<LedgerBalance> allUnders = new List<LedgerBalance>();
