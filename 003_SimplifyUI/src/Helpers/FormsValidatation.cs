@@ -47,9 +47,9 @@ namespace Simplify.UI.Helpers
 
                         if (item.GetType() == typeof(ComboBox))
                         {
-                            var Obj = ((ComboBox)item).SelectedValue;
+                            var selectedValue = ((ComboBox)item).SelectedValue;
                             // The selected value must be an int, and 0 counts as no selection.
-                            if (Obj == null || (int)Obj == 0)
+                            if (selectedValue == null || (int)selectedValue == 0)
                             {
                                 result = false;
                                 MsgBox.Warning("Some fields are invalid or contains invalid data. Please check and try again!", "Invalid Data");

@@ -167,11 +167,11 @@ namespace Simplify.UI.Helpers
         /// e.g., <<Money>> | <<Number>> | <<EMail>> | <<URL>> | <<Proper>>
         ///       <<Upper>> | <<Lower>> | <<Mobile>>
         /// </summary>
-        /// <param name="obj"></param>
-        public static void ValidateTextBox(TextBox obj)
+        /// <param name="textBox"></param>
+        public static void ValidateTextBox(TextBox textBox)
         {
             //Format: {Money, Number, EMail, URL, Proper, Upper, Lower, Mobile}
-            string param = obj.Tag.ToString().Replace("*", "").ToLower();
+            string param = textBox.Tag.ToString().Replace("*", "").ToLower();
 
             switch (param)
             {
@@ -180,8 +180,8 @@ namespace Simplify.UI.Helpers
                     decimal result = 0;
                     // Unparseable text becomes 0, so the box shows "0.00" instead of keeping bad
                     // input.
-                    Decimal.TryParse(obj.Text, out result);
-                    obj.Text = result.ToString("N2");
+                    Decimal.TryParse(textBox.Text, out result);
+                    textBox.Text = result.ToString("N2");
                     break;
 
                 case "number":
@@ -189,39 +189,39 @@ namespace Simplify.UI.Helpers
                     int val = 0;
                     // "N0" adds group separators, so the parse accepts them for a box validated
                     // again.
-                    int.TryParse(obj.Text, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out val);
-                    obj.Text = val.ToString("N0");
+                    int.TryParse(textBox.Text, NumberStyles.Integer | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out val);
+                    textBox.Text = val.ToString("N0");
                     break;
 
                 case "email":
                     //{EMail}
-                    obj.Text = obj.Text.ToLower();
+                    textBox.Text = textBox.Text.ToLower();
                     break;
 
                 case "url":
                     //{URL}
-                    obj.Text = obj.Text.ToLower();
+                    textBox.Text = textBox.Text.ToLower();
                     break;
 
                 case "upper":
                     //{Uppercase}
-                    obj.Text = obj.Text.ToUpper();
+                    textBox.Text = textBox.Text.ToUpper();
                     break;
 
                 case "lower":
                     //{lowercase}
-                    obj.Text = obj.Text.ToLower();
+                    textBox.Text = textBox.Text.ToLower();
                     break;
 
                 case "proper":
                     //{Capitalize}
                     TextInfo ti = new CultureInfo("en-US", false).TextInfo;
-                    obj.Text = ti.ToTitleCase(obj.Text);
+                    textBox.Text = ti.ToTitleCase(textBox.Text);
                     break;
 
                 case "mobile":
                     //{mobile}
-                    string contact = obj.Text.Trim();
+                    string contact = textBox.Text.Trim();
                     long phone = 0;
 
                     long.TryParse(contact, out phone);
@@ -231,17 +231,17 @@ namespace Simplify.UI.Helpers
                     // clears the box.
                     if (contact.Length != 10)
                     {
-                        obj.Text = "";
+                        textBox.Text = "";
                         break;
                     }
                     else if (phone >= 7000000000 && phone <= 9999999999)
                     {
-                        obj.Text = phone.ToString();
+                        textBox.Text = phone.ToString();
                         break;
                     }
                     else
                     {
-                        obj.Text = "";
+                        textBox.Text = "";
                     }
                     break;
             }
@@ -261,15 +261,15 @@ namespace Simplify.UI.Helpers
             if (numbers == int.MinValue)
                 return "Minus Two Hundred and Fourteen Crore Seventy Four Lakh Eighty Three Thousand Six Hundred and Forty Eight";
 
-            int num = numbers;
+            int number = numbers;
             int[] Piles = new int[4];
             int hPile = 0, i, units, tens, hundreds;
             StringBuilder sb = new StringBuilder();
 
-            if (num < 0)
+            if (number < 0)
             {
                 sb.Append("Minus ");
-                num = -num;
+                number = -number;
             }
             String[] Small = { "", "One ", "Two ", "Three ", "Four ", "Five ", "Six ", "Seven ", "Eight ", "Nine " };
             String[] Twenty = { "Ten ", "Eleven ", "Twelve ", "Thirteen ", "Fourteen ", "Fifteen ", "Sixteen ", "Seventeen ", "Eighteen ", "Nineteen " };
@@ -279,10 +279,10 @@ namespace Simplify.UI.Helpers
             // and crores, each 0–99 except crores. For 12345678 the piles are [678, 45, 23, 1],
             // which gives "One Crore Twenty Three Lakh Forty Five Thousand Six Hundred and Seventy
             // Eight".
-            Piles[0] = num % 1000; Piles[1] = num / 1000;
-            Piles[2] = num / 100000;
+            Piles[0] = number % 1000; Piles[1] = number / 1000;
+            Piles[2] = number / 100000;
             Piles[1] = Piles[1] - 100 * Piles[2];
-            Piles[3] = num / 10000000;
+            Piles[3] = number / 10000000;
             Piles[2] = Piles[2] - 100 * Piles[3];
             // Find the highest non-zero pile so that output starts there.
             for (i = 3; i > 0; i--)
