@@ -41,12 +41,12 @@ namespace Simplify.UI.Pages
             };
             btnPrint.Click += (s, e) =>
             {
-                var obj = (SalesReturn)lboxItems.SelectedItem;
-                if (obj == null) return;
+                var salesReturn = (SalesReturn)lboxItems.SelectedItem;
+                if (salesReturn == null) return;
                 try
                 {
-                    string url = PrintInvoices.SelectedSalesReturnInvoice(obj.Id);
-                    NavigationService.Navigate(new PrintPage(url, "Print"));
+                    string html = PrintInvoices.SelectedSalesReturnInvoice(salesReturn.Id);
+                    NavigationService.Navigate(new PrintPage(html, "Print"));
                 }
                 catch (Exception ex)
                 {
@@ -81,9 +81,9 @@ namespace Simplify.UI.Pages
 
         protected void LoadItem()
         {
-            var obj = (SalesReturn)lboxItems.SelectedItem;
-            if (obj == null) return;
-            NavigationService.Navigate(new UpdateSaleReturnPage(obj));
+            var item = (SalesReturn)lboxItems.SelectedItem;
+            if (item == null) return;
+            NavigationService.Navigate(new UpdateSaleReturnPage(item));
         }
 
         private void TbSearchBox_LostFocus(object sender, RoutedEventArgs e)
