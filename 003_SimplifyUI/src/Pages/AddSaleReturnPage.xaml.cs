@@ -13,7 +13,7 @@ namespace Simplify.UI.Pages
     /// </summary>
     public partial class AddSaleReturnPage : Page
     {
-        public Core.Models.SalesReturn purchase;
+        public Core.Models.SalesReturn salesReturn;
         public AddSaleReturnPage()
         {
             InitializeComponent();
@@ -41,70 +41,70 @@ namespace Simplify.UI.Pages
         void UpdateDetails()
         {
             if(!Helpers.FormsValidatation.ValidateForm((Page)this)) return;
-            if (purchase.Item.Count == 0)
+            if (salesReturn.Item.Count == 0)
             {
                 Helpers.MsgBox.Warning("Can't save an empty Invoice. Please add some Goods or Services to continue.", "No Items");
                 return;
             }
             // The series is set before numbering because the new invoice number is drawn from that
             // series.
-            purchase.Series = Helpers.Helper.Series();
-            Core.Models.SalesReturn newPurchase = new Core.Models.SalesReturn()
+            salesReturn.Series = Helpers.Helper.Series();
+            Core.Models.SalesReturn newSalesReturn = new Core.Models.SalesReturn()
             {
-                Id = purchase.Id,
-                PaymentMode = purchase.PaymentMode,
-                InvoiceDate = purchase.InvoiceDate,
-                InvoiceNo = purchase.NewInvoiceNumber(purchase.Series),
-                AdvanceReceiptNo = purchase.AdvanceReceiptNo,
+                Id = salesReturn.Id,
+                PaymentMode = salesReturn.PaymentMode,
+                InvoiceDate = salesReturn.InvoiceDate,
+                InvoiceNo = salesReturn.NewInvoiceNumber(salesReturn.Series),
+                AdvanceReceiptNo = salesReturn.AdvanceReceiptNo,
                 BillId = (int)cboxBilledTo.SelectedValue,
-                ERNo = purchase.ERNo,
-                HandlingCharge = purchase.HandlingCharge,
-                InsuranceCharge = purchase.InsuranceCharge,
-                InterstateSale = purchase.InterstateSale,
-                Item = purchase.Item,
-                BasicAmount = purchase.Item.Sum(a => a.Quantity * a.Rate),
-                Discount = purchase.Item.Sum(a => a.Discount),
-                CGST = purchase.Item.Sum(a => a.CGSTAmount),
-                SGST = purchase.Item.Sum(a => a.SGSTAmount),
-                IGST = purchase.Item.Sum(a => a.IGSTAmount),
-                Cess = purchase.Item.Sum(a => a.CessAmount),
-                OtherCharge = purchase.OtherCharge,
-                OriginalInvNo = purchase.OriginalInvNo,
-                ReverseCess = purchase.ReverseCess,
-                ReverseCGST = purchase.ReverseCGST,
-                ReverseCharge = purchase.ReverseCharge,
-                ReverseIGST = purchase.ReverseIGST,
-                ReverseSGST = purchase.ReverseSGST,
-                Rounding = purchase.Rounding,
-                Series = purchase.Series,
-                OriginalInvDate = purchase.OriginalInvDate,
-                TransportMode = purchase.TransportMode,
-                UserId = purchase.UserId,
-                VehicleNo = purchase.VehicleNo,
-                PayByDate = purchase.PayByDate,
+                ERNo = salesReturn.ERNo,
+                HandlingCharge = salesReturn.HandlingCharge,
+                InsuranceCharge = salesReturn.InsuranceCharge,
+                InterstateSale = salesReturn.InterstateSale,
+                Item = salesReturn.Item,
+                BasicAmount = salesReturn.Item.Sum(a => a.Quantity * a.Rate),
+                Discount = salesReturn.Item.Sum(a => a.Discount),
+                CGST = salesReturn.Item.Sum(a => a.CGSTAmount),
+                SGST = salesReturn.Item.Sum(a => a.SGSTAmount),
+                IGST = salesReturn.Item.Sum(a => a.IGSTAmount),
+                Cess = salesReturn.Item.Sum(a => a.CessAmount),
+                OtherCharge = salesReturn.OtherCharge,
+                OriginalInvNo = salesReturn.OriginalInvNo,
+                ReverseCess = salesReturn.ReverseCess,
+                ReverseCGST = salesReturn.ReverseCGST,
+                ReverseCharge = salesReturn.ReverseCharge,
+                ReverseIGST = salesReturn.ReverseIGST,
+                ReverseSGST = salesReturn.ReverseSGST,
+                Rounding = salesReturn.Rounding,
+                Series = salesReturn.Series,
+                OriginalInvDate = salesReturn.OriginalInvDate,
+                TransportMode = salesReturn.TransportMode,
+                UserId = salesReturn.UserId,
+                VehicleNo = salesReturn.VehicleNo,
+                PayByDate = salesReturn.PayByDate,
                 Status = 1
             };
             // Insert returns the new row id, and a value above 0 means the header was stored.
             // Items are written only after that.
-            int id = Core.DataHelpers.Database.Insert(newPurchase, returnIdentity: true);
+            int id = Core.DataHelpers.Database.Insert(newSalesReturn, returnIdentity: true);
             if (id > 0)
             {
                 // Items take the new header id so the inserted detail rows belong to this return.
-                foreach (var item in purchase.Item) item.SalesReturnId = id;
-                if (Core.DataHelpers.Database.BulkInsert(purchase.Item.ToList(), true) > 0)
+                foreach (var item in salesReturn.Item) item.SalesReturnId = id;
+                if (Core.DataHelpers.Database.BulkInsert(salesReturn.Item.ToList(), true) > 0)
                 {
                     // The id is set on the saved copy before posting and printing, because both
                     // look the invoice up by it.
-                    newPurchase.Id = id;
-                    Core.Models.Transactions.PostSalesReturn(newPurchase, forEditing: false);
+                    newSalesReturn.Id = id;
+                    Core.Models.Transactions.PostSalesReturn(newSalesReturn, forEditing: false);
                     Helpers.MsgBox.Information("Sales Return Invoice added successfully.", "Add");
                     // Printing is offered only after the invoice and its ledger entries are
                     // stored. The print page is navigated to before the form is reset for the next
                     // entry.
                     if (Helpers.MsgBox.Question("Do you want to Print this Sales Return?", "Print Sales Return"))
                     {
-                        var XpsDocument = Simplify.Reports.PrintInvoices.SelectedSalesReturnInvoice(newPurchase.Id);
-                        NavigationService.Navigate(new PrintPage(XpsDocument, "Print"));
+                        var html = Simplify.Reports.PrintInvoices.SelectedSalesReturnInvoice(newSalesReturn.Id);
+                        NavigationService.Navigate(new PrintPage(html, "Print"));
                     }
                     // Starts a fresh blank invoice so the next return can be entered straight
                     // away.
@@ -120,7 +120,7 @@ namespace Simplify.UI.Pages
         void ShowGoodServicePage(Core.Models.SaleReturnDetails item = null)
         {
             tabDetails.SelectedIndex = 0;
-            var window = new DialogHostWindow(new ProductDialogPage(purchase, item, new Core.Models.SaleReturnDetails()));
+            var window = new DialogHostWindow(new ProductDialogPage(salesReturn, item, new Core.Models.SaleReturnDetails()));
             window.ShowDialog();
             lboxItems.Focus();
         }
@@ -132,16 +132,16 @@ namespace Simplify.UI.Pages
             int i = 1;
             try
             {
-                var purchases = Core.DataHelpers.Database.GetList<Core.Models.SalesReturn>();
-                if (purchases.Any()) i = purchases.Max(a => a.InvoiceNo) + 1;
+                var salesReturns = Core.DataHelpers.Database.GetList<Core.Models.SalesReturn>();
+                if (salesReturns.Any()) i = salesReturns.Max(a => a.InvoiceNo) + 1;
             }
             catch (Exception e){ }
             Title = "New Sales Return #" + i;
             // A new invoice replaces the old object, so no items or values carry over. All three
             // dates default to now.
-            purchase = new Core.Models.SalesReturn() { Series = Helpers.Helper.Series(), InvoiceDate = DateTime.Now, OriginalInvDate = DateTime.Now, PayByDate = DateTime.Now };
-            DataContext = purchase;
-            lboxItems.ItemsSource = purchase.Item; 
+            salesReturn = new Core.Models.SalesReturn() { Series = Helpers.Helper.Series(), InvoiceDate = DateTime.Now, OriginalInvDate = DateTime.Now, PayByDate = DateTime.Now };
+            DataContext = salesReturn;
+            lboxItems.ItemsSource = salesReturn.Item; 
             tabDetails.SelectedIndex = 0;
             cboxPaymentMode.Focus();
         }
@@ -176,17 +176,17 @@ namespace Simplify.UI.Pages
         {
             if (!Helpers.MsgBox.Question("Do you want to delete all selected items in the list?", "Delete")) return;
             var items = lboxItems.SelectedItems;
-            foreach (var item in purchase.Item.ToList())
+            foreach (var item in salesReturn.Item.ToList())
             {
                 if (items.Contains(item))
                 {
-                    purchase.Item.Remove(item);
+                    salesReturn.Item.Remove(item);
                 }
             }
             DataContext = null;
             lboxItems.ItemsSource = null;
-            DataContext = purchase;
-            lboxItems.ItemsSource = purchase.Item;
+            DataContext = salesReturn;
+            lboxItems.ItemsSource = salesReturn.Item;
         }
 
         protected void LoadItem()
@@ -208,7 +208,7 @@ namespace Simplify.UI.Pages
                 {
                     var senderTextBox = e.OriginalSource as TextBox;
                     var tooltip = senderTextBox.ToolTip.ToString();
-                    var taxableAmount = (tooltip == "CGST") ? purchase.TotalCGST : (tooltip == "SGST") ? purchase.TotalSGST : (tooltip == "IGST") ? purchase.TotalIGST : (tooltip == "Cess") ? purchase.TotalCess : 0; decimal.TryParse(senderTextBox.Text.Trim().Replace("%", ""), out decimal percentage);
+                    var taxableAmount = (tooltip == "CGST") ? salesReturn.TotalCGST : (tooltip == "SGST") ? salesReturn.TotalSGST : (tooltip == "IGST") ? salesReturn.TotalIGST : (tooltip == "Cess") ? salesReturn.TotalCess : 0; decimal.TryParse(senderTextBox.Text.Trim().Replace("%", ""), out decimal percentage);
                     var calculatedTotal = taxableAmount * percentage / 100;
                     senderTextBox.Text = calculatedTotal.ToString();
                 }

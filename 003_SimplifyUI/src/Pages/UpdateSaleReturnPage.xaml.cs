@@ -14,16 +14,16 @@ namespace Simplify.UI.Pages
     /// </summary>
     public partial class UpdateSaleReturnPage
     {
-        public SalesReturn purchase;
-        public UpdateSaleReturnPage(SalesReturn thisPurchase)
+        public SalesReturn salesReturn;
+        public UpdateSaleReturnPage(SalesReturn thisSalesReturn)
         {
             InitializeComponent();
-            purchase = thisPurchase;
-            Title = $"Update Sales Return #{purchase.InvoiceNo}";
+            salesReturn = thisSalesReturn;
+            Title = $"Update Sales Return #{salesReturn.InvoiceNo}";
             // Items are read fresh from the details table and appended to the return's Item list,
             // which every later total and save works from.
-            foreach (IDataRecord dr in Database.Query("SELECT * FROM SaleReturnDetails WHERE SalesReturnId=" + purchase.Id))
-                purchase.Item.Add(SaleReturnDetails.GetData(dr));
+            foreach (IDataRecord dr in Database.Query("SELECT * FROM SaleReturnDetails WHERE SalesReturnId=" + salesReturn.Id))
+                salesReturn.Item.Add(SaleReturnDetails.GetData(dr));
 
             btnUpdate.Click += (s, e) => UpdateDetails();
             btnCancel.Click += (s, e) => Helper.ConfirmAndClosePage(this);
@@ -48,56 +48,56 @@ namespace Simplify.UI.Pages
             if (!FormsValidatation.ValidateForm(this)) return;
             if (!MsgBox.Question("Do you want to update this Invoice?", "Update")) return;
             // This check runs after the confirmation, so the user is asked first and then warned.
-            if (purchase.Item.Count == 0) { MsgBox.Warning("Can't save an empty Invoice. Please add some Goods or Services to continue.", "No Items"); return; }
+            if (salesReturn.Item.Count == 0) { MsgBox.Warning("Can't save an empty Invoice. Please add some Goods or Services to continue.", "No Items"); return; }
             // A new header is built from the edited return; only BillId comes from the combo box,
             // and the tax and amount totals are recomputed from the current items.
-            SalesReturn a = new SalesReturn
+            SalesReturn newSalesReturn = new SalesReturn
             {
-                Id = purchase.Id,
-                PaymentMode = purchase.PaymentMode,
-                InvoiceDate = purchase.InvoiceDate,
-                InvoiceNo = purchase.InvoiceNo,
-                AdvanceReceiptNo = purchase.AdvanceReceiptNo,
+                Id = salesReturn.Id,
+                PaymentMode = salesReturn.PaymentMode,
+                InvoiceDate = salesReturn.InvoiceDate,
+                InvoiceNo = salesReturn.InvoiceNo,
+                AdvanceReceiptNo = salesReturn.AdvanceReceiptNo,
                 BillId = (int)cboxBilledTo.SelectedValue,
-                ERNo = purchase.ERNo,
-                HandlingCharge = purchase.HandlingCharge,
-                InsuranceCharge = purchase.InsuranceCharge,
-                InterstateSale = purchase.InterstateSale,
-                Item = purchase.Item,
-                BasicAmount = purchase.Item.Sum(a => a.Quantity * a.Rate),
-                Discount = purchase.Item.Sum(a => a.Discount),
-                CGST = purchase.Item.Sum(a => a.CGSTAmount),
-                SGST = purchase.Item.Sum(a => a.SGSTAmount),
-                IGST = purchase.Item.Sum(a => a.IGSTAmount),
-                Cess = purchase.Item.Sum(a => a.CessAmount),
-                OtherCharge = purchase.OtherCharge,
-                OriginalInvNo = purchase.OriginalInvNo,
-                OriginalInvDate = purchase.OriginalInvDate,
-                ReverseCess = purchase.ReverseCess,
-                ReverseCGST = purchase.ReverseCGST,
-                ReverseCharge = purchase.ReverseCharge,
-                ReverseIGST = purchase.ReverseIGST,
-                ReverseSGST = purchase.ReverseSGST,
-                Rounding = purchase.Rounding,
-                Series = purchase.Series,
-                TransportMode = purchase.TransportMode,
-                UserId = purchase.UserId,
-                VehicleNo = purchase.VehicleNo,
-                PayByDate = purchase.PayByDate,
+                ERNo = salesReturn.ERNo,
+                HandlingCharge = salesReturn.HandlingCharge,
+                InsuranceCharge = salesReturn.InsuranceCharge,
+                InterstateSale = salesReturn.InterstateSale,
+                Item = salesReturn.Item,
+                BasicAmount = salesReturn.Item.Sum(a => a.Quantity * a.Rate),
+                Discount = salesReturn.Item.Sum(a => a.Discount),
+                CGST = salesReturn.Item.Sum(a => a.CGSTAmount),
+                SGST = salesReturn.Item.Sum(a => a.SGSTAmount),
+                IGST = salesReturn.Item.Sum(a => a.IGSTAmount),
+                Cess = salesReturn.Item.Sum(a => a.CessAmount),
+                OtherCharge = salesReturn.OtherCharge,
+                OriginalInvNo = salesReturn.OriginalInvNo,
+                OriginalInvDate = salesReturn.OriginalInvDate,
+                ReverseCess = salesReturn.ReverseCess,
+                ReverseCGST = salesReturn.ReverseCGST,
+                ReverseCharge = salesReturn.ReverseCharge,
+                ReverseIGST = salesReturn.ReverseIGST,
+                ReverseSGST = salesReturn.ReverseSGST,
+                Rounding = salesReturn.Rounding,
+                Series = salesReturn.Series,
+                TransportMode = salesReturn.TransportMode,
+                UserId = salesReturn.UserId,
+                VehicleNo = salesReturn.VehicleNo,
+                PayByDate = salesReturn.PayByDate,
                 Status = 1
             };
-            if (Database.Update(a))
+            if (Database.Update(newSalesReturn))
             {
                 // Details are replaced wholesale: old rows are deleted and the whole item list is
                 // re-inserted, so removed items do not survive.
-                Database.Query("DELETE FROM SaleReturnDetails WHERE SalesReturnId=" + purchase.Id);
-                foreach (SaleReturnDetails item in purchase.Item)
-                    item.SalesReturnId = purchase.Id;
-                if (Database.BulkInsert(purchase.Item.ToList(), true) > 0)
+                Database.Query("DELETE FROM SaleReturnDetails WHERE SalesReturnId=" + salesReturn.Id);
+                foreach (SaleReturnDetails item in salesReturn.Item)
+                    item.SalesReturnId = salesReturn.Id;
+                if (Database.BulkInsert(salesReturn.Item.ToList(), true) > 0)
                 {
                     // Ledger entries are reposted only when the detail insert reports rows
                     // written; otherwise the user is told and stays on the page.
-                    Transactions.PostSalesReturn(a, true);
+                    Transactions.PostSalesReturn(newSalesReturn, true);
                     MsgBox.Information("Sale Return Invoice updated successfully.", "Update");
                     NavigationService.GoBack();
                 }
@@ -111,15 +111,15 @@ namespace Simplify.UI.Pages
             tabDetails.SelectedIndex = 0;
             // The dialog edits the given item, or fills the new SaleReturnDetails when none is
             // given, against this return's item list.
-            var a = new DialogHostWindow(new ProductDialogPage(purchase, item, new SaleReturnDetails()));
-            a.ShowDialog();
+            var window = new DialogHostWindow(new ProductDialogPage(salesReturn, item, new SaleReturnDetails()));
+            window.ShowDialog();
             lboxItems.Focus();
         }
 
         private void ResetBindings()
         {
-            DataContext = purchase;
-            lboxItems.ItemsSource = purchase.Item;
+            DataContext = salesReturn;
+            lboxItems.ItemsSource = salesReturn.Item;
             cboxPaymentMode.Focus();
         }
 
@@ -143,7 +143,7 @@ namespace Simplify.UI.Pages
 
             // Only the account already billed is offered, and only while its Status is 1, so the
             // billed party cannot be switched to another account here.
-            cboxBilledTo.ItemsSource = App.accounts.Where(a => a.Status == 1 && a.Id == purchase.BillId).OrderBy(a => a.Name);
+            cboxBilledTo.ItemsSource = App.accounts.Where(a => a.Status == 1 && a.Id == salesReturn.BillId).OrderBy(a => a.Name);
             cboxBilledTo.DisplayMemberPath = "Name";
             cboxBilledTo.SelectedValuePath = "Id";
             cboxPaymentMode.Focus();
@@ -154,24 +154,24 @@ namespace Simplify.UI.Pages
             if (!MsgBox.Question("Do you want to delete all selected items in the list?", "Delete")) return;
             var selectedItems = lboxItems.SelectedItems;
             // A copy is iterated so items can be removed from the live list during the loop.
-            foreach (var itemToDelete in purchase.Item.ToList())
+            foreach (var itemToDelete in salesReturn.Item.ToList())
             {
                 if (selectedItems.Contains(itemToDelete))
-                    purchase.Item.Remove(itemToDelete);
+                    salesReturn.Item.Remove(itemToDelete);
             }
             // Clearing and resetting both bindings forces the grid and bound fields to redraw
             // after items are removed.
             DataContext = null;
             lboxItems.ItemsSource = null;
-            DataContext = purchase;
-            lboxItems.ItemsSource = purchase.Item;
+            DataContext = salesReturn;
+            lboxItems.ItemsSource = salesReturn.Item;
         }
 
         protected void LoadItem()
         {
-            var obj = (SaleReturnDetails)lboxItems.SelectedItem;
-            if (obj == null) return;
-            ShowGoodServicePage(obj);
+            var item = (SaleReturnDetails)lboxItems.SelectedItem;
+            if (item == null) return;
+            ShowGoodServicePage(item);
         }
 
         private void ReverseTax(object sender, KeyEventArgs e)
@@ -188,10 +188,10 @@ namespace Simplify.UI.Pages
                     // The textbox ToolTip names which total to use; an unknown ToolTip gives 0.
                     decimal val = taxType switch
                     {
-                        "CGST" => purchase.TotalCGST,
-                        "SGST" => purchase.TotalSGST,
-                        "IGST" => purchase.TotalIGST,
-                        "Cess" => purchase.TotalCess,
+                        "CGST" => salesReturn.TotalCGST,
+                        "SGST" => salesReturn.TotalSGST,
+                        "IGST" => salesReturn.TotalIGST,
+                        "Cess" => salesReturn.TotalCess,
                         _ => 0,
                     };
                     // An unparsable entry leaves per at 0, so the result is 0. Example: total CGST
