@@ -106,7 +106,7 @@ namespace Simplify.UI.Pages
                 // Set the backing ledger group
                 var acc = SearchAccount.Convert(account);
                 acc.ClientType = (int)ledgers.Where(a => (int)a["Id"] == account.LedgerId).FirstOrDefault()["GroupId"];
-                acc.StateName = account.StateId == 0 ? '-'.ToString() : 
+                acc.StateName = account.StateId == 0 ? "-" : 
                     App.states.Where(a => a.Id == account.StateId).FirstOrDefault().Name;
                 acc.ClientTypeName = Helper.ClientTypeName(acc.ClientType);
                 dataSource.Add(acc);    

@@ -20,7 +20,7 @@ namespace Simplify.UI.Pages
             btnAdd.Click += (s, e) => { UpdateDetails(); };
             // The page counts as saved when the list has items. Cancel never deletes anything
             // here.
-            btnCancel.Click += (s, e) => { Helpers.Helper.GoBackOrClose((Page)this, false, (lboxItems.Items.Count > 0)); };
+            btnCancel.Click += (s, e) => { Helpers.Helper.GoBackOrClose(this, false, (lboxItems.Items.Count > 0)); };
             btnAddItems.Click += (s, e) => { ShowGoodServicePage(); };
             tabDetails.SelectionChanged += (s, e) => 
             {
@@ -40,7 +40,7 @@ namespace Simplify.UI.Pages
 
         void UpdateDetails()
         {
-            if(!Helpers.FormsValidatation.ValidateForm((Page)this)) return;
+            if(!Helpers.FormsValidatation.ValidateForm(this)) return;
             if (salesReturn.Item.Count == 0)
             {
                 Helpers.MsgBox.Warning("Can't save an empty Invoice. Please add some Goods or Services to continue.", "No Items");

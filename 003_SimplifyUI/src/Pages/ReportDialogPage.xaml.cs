@@ -168,7 +168,7 @@ namespace Simplify.UI.Pages
                 {
                     var rpt = (ComboItem)cboxTypes.SelectedItem;
                     if (rpt == null) return;
-                    if ((ComboItem)cboxFilter.SelectedItem != null) p = cboxFilter.SelectedValue.ToString();
+                    if (cboxFilter.SelectedItem != null) p = cboxFilter.SelectedValue.ToString();
                     file = ReportHelpers.PrepareReports(title, rpt.Value, sDate, eDate, p);
                 }
 

@@ -79,7 +79,7 @@ namespace Simplify.UI.Pages
                 object ppvObject;
                 // The HRESULT is ignored; success is judged only by whether an object came back.
                 serviceProvider.QueryService(SID_SWebBrowserApp, IID_IWebBrowser2, out ppvObject);
-                if ((dynamic)ppvObject != null)
+                if (ppvObject != null)
                 {
                     ((dynamic)ppvObject).ExecWB(type, parameter, null, null);
                 }

@@ -50,7 +50,7 @@ namespace Simplify.UI.Pages
         {
             // The form is validated before the user is asked to confirm, so an invalid form never
             // reaches the prompt.
-            if (!Helpers.FormsValidatation.ValidateForm((Page)this)) return;
+            if (!Helpers.FormsValidatation.ValidateForm(this)) return;
             if (!Helpers.MsgBox.Question("Do you want to update this Invoice?", "Update")) return;
             if (purchase.Item.Count == 0)
             {
