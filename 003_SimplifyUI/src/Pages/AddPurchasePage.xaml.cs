@@ -207,11 +207,9 @@ namespace Simplify.UI.Pages
             {
                 a.Remove((PurchaseDetails)x);
             }
-            var p = purchase;
-            p.Item = new System.Collections.ObjectModel.ObservableCollection<PurchaseDetails>(a);
-            purchase = p;
-            DataContext = p;
-            lboxItems.ItemsSource = p.Item;
+            purchase.Item = new System.Collections.ObjectModel.ObservableCollection<PurchaseDetails>(a);
+            DataContext = purchase;
+            lboxItems.ItemsSource = purchase.Item;
         }
 
         protected void LoadItem()

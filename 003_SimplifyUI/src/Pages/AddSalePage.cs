@@ -107,7 +107,6 @@ namespace Simplify.UI.Pages
 
             // The series must be set before NewInvoiceNumber reads it below.
             sale.Series = Helper.Series();
-            var total = Math.Round(sale.GrandTotalIncludingCharges);
 
             var newSale = new Sales()
             {

@@ -60,15 +60,14 @@ namespace Simplify.UI.Pages
                         List<Items> items = ImportHelper.importItems(dlg.FileName);
                         // The user sees the parsed row count before anything is written, and can
                         // still cancel at this point.
-                        bool result1 = MsgBox.Question($"{items.Count.ToString()} products found in this import file. Import process can't be reverted. Do you want to continue with import?", "Import Products");
-                        if (!result1) return;
+                        if (!MsgBox.Question($"{items.Count.ToString()} products found in this import file. Import process can't be reverted. Do you want to continue with import?", "Import Products")) return;
                         // Bulk insert writes all parsed items; its return value is shown as the
                         // number imported.
-                        int result2 = Database.BulkInsert<Items>(items, true);
+                        int imported = Database.BulkInsert<Items>(items, true);
                         // The cache is reloaded from the database instead of adding the parsed
                         // items, so it gets the Ids the database assigned.
                         App.products = Items.GetList();
-                        MsgBox.Information($"{result2} products imported successfully.", "Import Products");
+                        MsgBox.Information($"{imported} products imported successfully.", "Import Products");
                         RefreshDataSource();
                     }
                     catch (Exception ex)

@@ -37,9 +37,7 @@ namespace Simplify.UI.Pages
             this.btnAddItems.Click += (s, e) => this.ShowGoodServicePage();
             this.tabDetails.SelectionChanged += (s, e) =>
             {
-                int selected;
-                selected = this.tabDetails.SelectedIndex;
-                switch (selected)
+                switch (this.tabDetails.SelectedIndex)
                 {
                     case 0:
                         this.lboxItems.Focus();
@@ -219,11 +217,9 @@ namespace Simplify.UI.Pages
             {
                 products.Remove((PurchaseDetails)item);
             }
-            var _sale = this.purchase;
-            _sale.Item = new System.Collections.ObjectModel.ObservableCollection<PurchaseDetails>(products);
-            this.purchase = _sale;
-            this.DataContext = _sale;
-            this.lboxItems.ItemsSource = _sale.Item;
+            this.purchase.Item = new System.Collections.ObjectModel.ObservableCollection<PurchaseDetails>(products);
+            this.DataContext = this.purchase;
+            this.lboxItems.ItemsSource = this.purchase.Item;
         }
 
         // Load a transaction item to edit
