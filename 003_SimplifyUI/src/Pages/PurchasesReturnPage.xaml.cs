@@ -69,7 +69,7 @@ namespace Simplify.UI.Pages
             // invoice number), then the header, then the detail rows keyed by its id.
             foreach (var item in lboxItems.SelectedItems)
             {
-                Database.Query(string.Format("DELETE FROM Transactions WHERE Type={0} AND ReferenceNo='{1}'", 6, ((PurchasesReturn)item).InvoiceNo));
+                Database.Query(string.Format("DELETE FROM Transactions WHERE Type={0} AND ReferenceNo='{1}'", (int)TransactionType.PurchasesReturn, ((PurchasesReturn)item).InvoiceNo));
                 Database.Delete(new PurchasesReturn() { Id = ((PurchasesReturn)item).Id });
                 Database.Query("DELETE FROM PurchaseReturnDetails WHERE PurchasesReturnId=" + ((PurchasesReturn)item).Id);
             }
