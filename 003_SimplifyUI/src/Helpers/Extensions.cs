@@ -184,8 +184,8 @@ namespace Simplify.UI.Helpers
                 {
                     var search = element.Text.ToLower();
                     // Capped at 50 after sorting by Text, the same as the ledger list.
-                    var accounts = (from a in list where a.Text.ToLower().Contains(search) orderby a.Text select a).Take(50);
-                    element.ItemsSource = accounts;
+                    var options = (from a in list where a.Text.ToLower().Contains(search) orderby a.Text select a).Take(50);
+                    element.ItemsSource = options;
                     element.DisplayMemberPath = "Text";
                     // SelectedValue is the option's Text itself, so two options with equal text
                     // cannot be told apart by value.

@@ -60,7 +60,7 @@ namespace Simplify.UI.Pages
         {
             if (!FormsValidatation.ValidateGroups(newItem, "Add")) return;
 
-            var account = new Groups
+            var group = new Groups
             {
                 Id = newItem.Id,
                 Name = newItem.Name,
@@ -69,7 +69,7 @@ namespace Simplify.UI.Pages
                 Type = newItem.Type,
                 Status = 1
             };
-            var ret = Database.Insert(account);
+            var ret = Database.Insert(group);
             // Only a positive return value counts as a successful insert.
             if (ret > 0)
             {

@@ -246,28 +246,28 @@ namespace Simplify.UI.Pages
                 {
                     var txt = e.OriginalSource as TextBox;
                     var tag = txt.ToolTip.ToString();
-                    decimal budget = 0;
+                    decimal totalTax = 0;
                     switch (tag)
                     {
                         case "CGST":
-                            budget = this.purchase.TotalCGST;
+                            totalTax = this.purchase.TotalCGST;
                             break;
                         case "SGST":
-                            budget = this.purchase.TotalSGST;
+                            totalTax = this.purchase.TotalSGST;
                             break;
                         case "IGST":
-                            budget = this.purchase.TotalIGST;
+                            totalTax = this.purchase.TotalIGST;
                             break;
                         case "Cess":
-                            budget = this.purchase.TotalCess;
+                            totalTax = this.purchase.TotalCess;
                             break;
                         default:
-                            budget = 0;
+                            totalTax = 0;
                             break;
                     }
                     decimal val;
                     decimal.TryParse(txt.Text.Trim().Replace("%", ""), out val);
-                    val = (budget * val) / 100;
+                    val = (totalTax * val) / 100;
                     txt.Text = val.ToString();
                 }
             }
