@@ -57,11 +57,11 @@ namespace Simplify.UI.Pages
         private void RefreshDataSource()
         {
             // Active ledgers (higher Status) come first, then names in alphabetical order.
-            IEnumerable<IDataRecord> xRecords = Database.Query("SELECT * FROM Ledgers ORDER BY Status DESC, Name ASC");
+            IEnumerable<IDataRecord> records = Database.Query("SELECT * FROM Ledgers ORDER BY Status DESC, Name ASC");
             List<Groups> grps = Groups.GetList();
 
             dataSource = new List<SearchLedger>();
-            foreach (IDataRecord dr in xRecords)
+            foreach (IDataRecord dr in records)
             {
                 Ledgers led = Ledgers.GetData(dr);
                 SearchLedger item = SearchLedger.Convert(led);

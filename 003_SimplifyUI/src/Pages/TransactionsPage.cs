@@ -165,7 +165,7 @@ namespace Simplify.UI.Pages
         {
             // The type is an int from the enum, so only digits enter this interpolated SQL.
             var dbData = Database.Query($"SELECT * FROM Transactions WHERE Type={_tranType} ORDER BY TransactionNo DESC");
-            var dldbData = Database.Select(new Ledgers());
+            var ledgers = Database.Select(new Ledgers());
 
             dataSource = new List<TransactionsExt>();
             foreach (var item in dbData)
@@ -173,8 +173,8 @@ namespace Simplify.UI.Pages
                 var newItem = TransactionsExt.Convert(Transactions.GetData(item));
                 // Each voucher's ledger is looked up in the in-memory ledger table; a debit id
                 // with no matching ledger makes FirstOrDefault return null and the indexer throw.
-                newItem.DebitName = dldbData.Where((a) => (int)a["Id"] == newItem.Debit).FirstOrDefault()["Name"].ToString();
-                newItem.CreditName = dldbData.Where((a) => (int)a["Id"] == newItem.Credit).FirstOrDefault()["Name"].ToString();
+                newItem.DebitName = ledgers.Where((a) => (int)a["Id"] == newItem.Debit).FirstOrDefault()["Name"].ToString();
+                newItem.CreditName = ledgers.Where((a) => (int)a["Id"] == newItem.Credit).FirstOrDefault()["Name"].ToString();
                 dataSource.Add(newItem);
             }
             // Replacing ItemsSource clears any search filter the box still shows.

@@ -23,8 +23,8 @@ namespace Simplify.UI.Pages
             this.InitializeComponent();
             this.sale = thisSale;
             // Stored lines are appended to whatever the passed Sales already holds in Item.
-            foreach (var me in Database.Query("SELECT * FROM SaleDetails WHERE SalesId=" + sale.Id))
-                this.sale.Item.Add(SaleDetails.GetData(me));
+            foreach (var record in Database.Query("SELECT * FROM SaleDetails WHERE SalesId=" + sale.Id))
+                this.sale.Item.Add(SaleDetails.GetData(record));
             this.btnUpdate.Click += (s, e) => UpdateDetails();
             this.btnCancel.Click += (s, e) => Helper.ConfirmAndClosePage(this);
             this.btnAddItems.Click += (s, e) => ShowGoodServicePage();
@@ -114,8 +114,8 @@ namespace Simplify.UI.Pages
                 Database.Query("DELETE FROM SaleDetails WHERE SalesId=" + sale.Id);
                 // Every line is stamped with this invoice's Id, including lines added in the
                 // dialog that don't have one yet.
-                foreach (var me in sale.Item)
-                    me.SalesId = sale.Id;
+                foreach (var item in sale.Item)
+                    item.SalesId = sale.Id;
                 // Success is reported and the page is left only when at least one line was
                 // inserted. Otherwise the user is told and stays on the page to save again.
                 if (Database.BulkInsert(sale.Item.ToList(), true) > 0)
@@ -183,9 +183,9 @@ namespace Simplify.UI.Pages
             // Removal works on a copy, and a fresh collection replaces Item. The list's
             // ItemsSource must then be reassigned because it still points at the old collection.
             var list = sale.Item.ToList();
-            foreach (SaleDetails me in lboxItems.SelectedItems)
+            foreach (SaleDetails item in lboxItems.SelectedItems)
             {
-                list.Remove(me);
+                list.Remove(item);
             }
             sale.Item = new System.Collections.ObjectModel.ObservableCollection<SaleDetails>(list);
             this.DataContext = sale;
