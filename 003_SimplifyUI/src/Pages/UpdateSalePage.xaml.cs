@@ -194,10 +194,10 @@ namespace Simplify.UI.Pages
 
         protected void LoadItem()
         {
-            SaleDetails NewItem = (SaleDetails)this.lboxItems.SelectedItem;
-            if (NewItem == null)
+            SaleDetails item = (SaleDetails)this.lboxItems.SelectedItem;
+            if (item == null)
                 return;
-            ShowGoodServicePage(NewItem);
+            ShowGoodServicePage(item);
         }
 
         private void ReverseTax(object sender, KeyEventArgs e)
