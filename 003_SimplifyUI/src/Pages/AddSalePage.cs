@@ -22,7 +22,7 @@ namespace Simplify.UI.Pages
         /// <summary>
         /// New lines start at a quantity of one.
         /// </summary>
-        public decimal Quantity { get; set; } = System.Decimal.One;
+        public decimal Quantity { get; set; } = 1;
 
         public string SerialNo { get; set; } = "";
 
