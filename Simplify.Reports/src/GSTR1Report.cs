@@ -126,7 +126,7 @@ namespace Simplify.Reports
             {
                 // An invoice lands here only if the buyer is unregistered and the goods ship
                 // outside the company's own state.
-                if (sale.BilledTo.GSTin.Length != 15 && sale.ShippedTo.StateId != profile.StateId)
+                if (IsB2CLSale(sale))
                 {
                     var saleDetails = Database.GetList<SaleDetails>().Where(a => a.SalesId == sale.Id);
                     var saleBrokenUpGSTRate = saleDetails.GroupBy(a => a.IGST == .00M ? (a.CGST + a.SGST) : (a.IGST)).Distinct().Select(a => a.First()).OrderBy(a => a.IGST == .00M ? (a.CGST + a.SGST) : (a.IGST));
@@ -192,7 +192,7 @@ namespace Simplify.Reports
             {
                 // This is the complement of the B2CL test within unregistered buyers. An
                 // unregistered sale goes here unless it is both out of state and above 250000.
-                if (sale.BilledTo.GSTin.Length != 15 && !(sale.ShippedTo.StateId != profile.StateId && sale.InvoiceValue > 250000))
+                if (sale.BilledTo.GSTin.Length != 15 && !IsB2CLSale(sale))
                 {
                     var saleDetails = Database.GetList<SaleDetails>().Where(a => a.SalesId == sale.Id);
                     var saleBrokenUpGSTRate = saleDetails.GroupBy(a => a.IGST == .00M ? (a.CGST + a.SGST) : (a.IGST)).Distinct().Select(a => a.First()).OrderBy(a => a.IGST == .00M ? (a.CGST + a.SGST) : (a.IGST));
@@ -431,12 +431,19 @@ namespace Simplify.Reports
         }
 
         /// <summary>
-        /// A return is against a B2CL invoice when its original invoice number names a sale that
-        /// B2CLReport takes: to an unregistered buyer, shipped out of state, above 250000.
+        /// A B2CL sale is to an unregistered buyer, shipped out of state and above 250000.
+        /// </summary>
+        private static bool IsB2CLSale(Sales sale)
+        {
+            return sale.BilledTo.GSTin.Length != 15 && sale.ShippedTo.StateId != profile.StateId && sale.InvoiceValue > 250000;
+        }
+
+        /// <summary>
+        /// A return is against a B2CL invoice when its original invoice number names a B2CL sale.
         /// </summary>
         private static bool IsB2CLReturn(SalesReturn sale)
         {
-            return Database.GetList<Sales>().Any(a => a.InvoiceNo.ToString() == sale.OriginalInvNo && a.BilledTo.GSTin.Length != 15 && a.ShippedTo.StateId != profile.StateId && a.InvoiceValue > 250000);
+            return Database.GetList<Sales>().Any(a => a.InvoiceNo.ToString() == sale.OriginalInvNo && IsB2CLSale(a));
         }
 
         /// <summary>
